@@ -1,0 +1,230 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Fetches a signed news summary, then downloads each listed image in turn, one request at a time.
+/// </summary>
+public class NewsReader
+{
+	private const string mNewsURL = "http://localhost:8081/newssummary";
+	private const string mGetNewsImageURL = "http://localhost:8081/images";
+
+	private const string mOutputPassword = "NEWS_OUTPUT_PASSWORD_PLACEHOLDER";
+	private const string mInputPassword = "NEWS_INPUT_PASSWORD_PLACEHOLDER";
+
+	private const string mPrefsNumNewsKey = "NUM_NEWS";
+	private const string mPrefsNewsKey = "NI_";	
+
+	public delegate void OnNewsDownloadedDelegate();
+
+	private enum State
+	{
+		None,
+		DownloadingSummary,
+		DownloadingNewsImage
+	}
+
+	private WWW mWWW;
+	private OnNewsDownloadedDelegate mDelegate;
+	private State mState;
+	private List<string> mNewsToDownload = new List<string>();
+	
+	public NewsReader()
+	{
+	 }
+	
+	/// <summary>
+	/// Starts with the summary and overwrites any download already in progress.
+	/// </summary>
+	public void DownloadNews(OnNewsDownloadedDelegate _delegate = null)
+	{
+		mWWW = new WWW(ComposeNewsHeader());
+		mState = State.DownloadingSummary;
+		mDelegate = _delegate;
+    }	
+	
+	/// <summary>
+	/// Must be called every frame; a network error or a true result from a step ends the sequence
+	/// and calls the delegate once.
+	/// </summary>
+	public void Update()
+	{		
+		if (mWWW != null)
+		{
+			if (mWWW.isDone)
+			{
+				bool __endResquest = false;
+				
+				if (mWWW.error != null)
+				{
+					Debug.Log("error: " + mWWW.error);
+					__endResquest = true;
+				}
+				else
+				{
+					switch (mState)
+					{
+					case State.DownloadingSummary:
+						__endResquest = UpdateDownloadingSummary();						
+						break;
+						
+					case State.DownloadingNewsImage:						
+						__endResquest = UpdateDownloadingNewsImage();						
+						break;
+					}
+				}
+				
+				if (__endResquest)
+				{
+					if (mDelegate != null)
+						mDelegate();
+					
+					mWWW = null;
+					mState = State.None;
+					mDelegate = null;
+				}	
+			}
+		}
+	}
+
+	/// <summary>
+	/// Every image is written to the same file, so each download overwrites the one before.
+	/// </summary>
+	bool UpdateDownloadingNewsImage()
+	{
+		SaveTextureToDisk("prueba.png", mWWW.texture as Texture2D);
+		if (mNewsToDownload.Count == 0)
+		{
+			return true;
+		}
+		else
+		{
+			DownloadPieceOfNews();
+			return false;
+		}
+	}
+	
+	/// <summary>
+	/// Returns false while more work is pending and true when finished, including on a rejected
+	/// reply.
+	/// </summary>
+	bool UpdateDownloadingSummary()
+	{
+		string __word = mWWW.text;
+
+		// The leading character marks a valid summary; an empty reply would throw here.
+		if (__word[0] == '1')
+		{
+			int __idxSep = __word.IndexOf('#');
+			string __buff = __word.Substring(0,__idxSep);
+			string __checkSum = __word.Substring(__idxSep+1,__word.Length-__idxSep-1);
+
+			string md5 = Utils.sha256(__buff + "Circuits" + mInputPassword);
+
+			// Check the response
+			if (__checkSum == md5)
+			{	
+				// Drops the leading marker so only '|'-terminated ids remain, for example "a|b|"
+				// gives "a" and "b".
+				__buff = __buff.Substring(1,__buff.Length-1);
+				
+				// Init list of images
+				int __idxSep2 = __buff.IndexOf('|');
+				
+				List<string> __newImageList = new List<string>();
+				while (__idxSep2 != -1)
+				{
+					string __id = __buff.Substring(0,__idxSep2);
+					__newImageList.Add(__id);
+					__buff = __buff.Substring(__idxSep2+1,__buff.Length-(__idxSep2+1));
+					__idxSep2 = __buff.IndexOf("|");					
+				}
+
+				DeleteOldNews(__newImageList);
+
+				foreach(string __s in __newImageList)
+				{
+					if (!ExistPieceOfNews(__s))
+					{
+						mNewsToDownload.Add(__s);
+					}
+				}
+				// With nothing to fetch the state becomes None while the request is kept, so the
+				// next Update sees the same finished request in state None, which neither step
+				// handles.
+				if (mNewsToDownload.Count == 0)
+				{
+					mState = State.None;
+				}
+				else
+				{
+					DownloadPieceOfNews();
+					mState = State.DownloadingNewsImage;
+				}
+				
+				return false;
+			}
+		}
+		
+		return true;
+	}
+	
+	
+	/// <summary>
+	/// Takes ids in list order and removes each one once its request starts.
+	/// </summary>
+	void DownloadPieceOfNews()
+	{
+		string __idPiece = mNewsToDownload[0];
+		mWWW = new WWW(ComposeGetNewsImageHeader(__idPiece));
+		mNewsToDownload.RemoveAt(0);
+	}
+
+	bool ExistPieceOfNews(string _id)
+	{
+		return false;
+	}
+
+	void DeleteOldNews(List<string> _newNews)
+	{
+	}
+
+	void DeleteNews(string _key)
+	{
+	}
+
+	// --------------------------------------------------------------------------------	
+	string ComposeNewsHeader()
+	{
+		string game = "Circuits".Replace(" ", "_");
+		string tmp = Utils.sha256("Circuits" + mOutputPassword);
+		
+		return mNewsURL + "?p=" + Utils.GetPlatformID() 
+			+ "&g=" + game
+			+ "&k=" + tmp;
+	}
+
+	/// <summary>
+	/// Each image request is signed with a hash of its id and the output password.
+	/// </summary>
+	string ComposeGetNewsImageHeader(string _id)
+	{
+		return mGetNewsImageURL + "?t=news&image=" + _id + "&k=" + Utils.sha256(_id + mOutputPassword);
+    }
+
+    // --------------------------------------------
+    // UTILS
+    // --------------------------------------------
+    void SaveTextureToDisk(string _file, Texture2D _texture)
+    {
+        string __path = Application.persistentDataPath + "/" + _file;
+        System.IO.File.WriteAllBytes(__path, _texture.EncodeToPNG());
+    }
+
+    Texture2D LoadTextureFromDisk(string _file)
+    {
+        string __path = Application.persistentDataPath + "/" + _file;
+        WWW __www = new WWW(__path);
+        return __www.texture;
+    }
+}
