@@ -47,6 +47,7 @@ public class Circuit {
 		Melody,
 		Rythm,
 		Complete,
+		PLAY,
 		Count,
 		Invalid
 	}

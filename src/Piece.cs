@@ -1,5 +1,4 @@
 using UnityEngine;
-using ENV;
 
 /// <summary>
 /// Base for every circuit element; the signal, sound map and ROM time passes reach a piece through

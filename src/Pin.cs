@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ENV;
 
 /// <summary>
 /// Joins an owning piece to its neighbours; each pass enters through the owner and leaves towards

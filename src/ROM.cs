@@ -1,4 +1,3 @@
-using ENV;
 using UnityEngine;
 
 /// <summary>

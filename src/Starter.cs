@@ -1,6 +1,4 @@
 using UnityEngine;
-using ENV;
-using ENV.Utilities;
 
 /// <summary>
 /// Play button and signal source; it adds the level song to the sound map and starts ROM timing.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ENV;
 
 /// <summary>
 /// End point of the circuit; reaching it stops the game and it plays the finishing effect on its

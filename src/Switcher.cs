@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ENV;
-using ENV.Utilities;
 
 /// <summary>
 /// Routes the signal down one of several output wires; the player cycles the choice and the

@@ -433,10 +433,10 @@ public class World : Actor
 		Starter __starter = mCircuit.Starter;
 		
 		mCircuit.OnAction(Circuit.Action.PrepareClipBuild);
-		__starter.BuildSoundMap(new SoundManager.SoundMapInfo(0.0));
+		__starter.BuildSoundMap(new SoundManager.SoundMapInfo(0.0), null);
 		
 		mCircuit.OnAction(Circuit.Action.PreparePlay);
-		__starter.Activate();		
+		__starter.Activate(null);		
 		
 		Core.Instance().SoundManager.PlayClipMixer();
 		
