@@ -15,6 +15,9 @@ namespace ManagedSteam
 		public bool Running { get; private set; }
 		public int UpdateCount { get; private set; }
 
+		/// <summary>Host-side view: the last instance Initialize returned, so a test sees what reached the store.</summary>
+		public static Steam Last { get; private set; }
+
 		/// <summary>The store would restart the game through its client; here it never needs to.</summary>
 		public static bool RestartAppIfNecessary(uint _appId) { return false; }
 
@@ -28,6 +31,7 @@ namespace ManagedSteam
 			steam.Apps = new Apps(Environment.GetEnvironmentVariable("CIRCUITS_STEAM_LANGUAGE") ?? "english");
 			steam.Stats = new Stats();
 			steam.Running = true;
+			Last = steam;
 			return steam;
 		}
 
