@@ -311,6 +311,7 @@ public class SoundManager
         int lIdx = GetUnusedSoundObject();
         SoundObject lSoundObject = mSoundObjectsBuffer[lIdx];
         lSoundObject.Use();
+        lSoundObject.paused = false;
         lSoundObject.state = SoundObject.State.Playing;
         lSoundObject.finishedDelegate = _delegate;
 
