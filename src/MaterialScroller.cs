@@ -44,10 +44,10 @@ public class MaterialScroller : MonoBehaviour
 		Vector2[] uvs = mMesh.uv;
 		for (int i = 0; i < uvs.Length; ++i)
 		{
-			uvs[i] -= new Vector2(0.5f, 0.5f);
+			uvs[i] = mOriginalUVs[i] - new Vector2(0.5f, 0.5f);
 			// Rotates the stored original UVs, not the current ones, so each call sets an absolute
 			// angle and the angles never add up.
-			uvs[i] = (Vector2)(Quaternion.Euler( 0, 0, -_angle ) * mOriginalUVs[i]);
+			uvs[i] = (Vector2)(Quaternion.Euler( 0, 0, -_angle ) * uvs[i]);
 			uvs[i] += new Vector2(0.5f, 0.5f);
 		}
 		

@@ -237,7 +237,9 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		public Vector3[] vertices = new Vector3[0];
-		public Vector2[] uv = new Vector2[0];
+		Vector2[] mUV = new Vector2[0];
+		/// <summary>A copy each way, as in Unity: changing the array read changes nothing until it is set back.</summary>
+		public Vector2[] uv { get { return (Vector2[])mUV.Clone(); } set { mUV = (Vector2[])value.Clone(); } }
 		public int[] triangles = new int[0];
 
 		internal override Object CloneObject()
