@@ -120,17 +120,29 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Kept as "key=type:value" lines in Application.persistentDataPath/PlayerPrefs.txt, written on each change.</summary>
+	/// <summary>
+	/// Kept as "key=type:value" lines in Application.persistentDataPath/PlayerPrefs.txt; changes are
+	/// written on Save, at the end of each frame and when the player stops, as Unity writes on quit.
+	/// </summary>
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, string> sValues;
 		static string sPath;
+		static bool sDirty;
+
+		static PlayerPrefs() { AppDomain.CurrentDomain.ProcessExit += (_s, _e) => SaveIfChanged(); }
+
+		internal static void SaveIfChanged()
+		{
+			if (sDirty) Save();
+		}
 
 		static Dictionary<string, string> Values()
 		{
 			string path = Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
 			if (sValues == null || path != sPath)
 			{
+				SaveIfChanged();
 				sPath = path;
 				sValues = new Dictionary<string, string>();
 				if (File.Exists(path))
@@ -148,7 +160,7 @@ namespace UnityEngine
 		static void Set(string _key, string _value)
 		{
 			Values()[_key] = _value;
-			Save();
+			sDirty = true;
 		}
 
 		static string Get(string _key, string _type)
@@ -159,9 +171,11 @@ namespace UnityEngine
 
 		public static void Save()
 		{
-			Directory.CreateDirectory(Application.persistentDataPath);
+			sDirty = false;
+			if (sPath == null) return;
+			Directory.CreateDirectory(Path.GetDirectoryName(sPath));
 			List<string> lines = new List<string>();
-			foreach (KeyValuePair<string, string> pair in Values()) lines.Add(pair.Key + "=" + pair.Value);
+			foreach (KeyValuePair<string, string> pair in sValues) lines.Add(pair.Key + "=" + pair.Value);
 			File.WriteAllLines(sPath, lines);
 		}
 
@@ -186,13 +200,13 @@ namespace UnityEngine
 
 		public static void DeleteKey(string _key)
 		{
-			if (Values().Remove(_key)) Save();
+			if (Values().Remove(_key)) sDirty = true;
 		}
 
 		public static void DeleteAll()
 		{
 			Values().Clear();
-			Save();
+			sDirty = true;
 		}
 	}
 
