@@ -36,13 +36,14 @@ namespace Vectrosity
 		/// <summary>The array becomes the line's points (filled afterwards by the caller).</summary>
 		public void Resize(Vector2[] _points) { points2 = _points; }
 
-		/// <summary>The rectangle's four sides: pairs of points for a discrete line, a closed run for a continuous one.</summary>
+		/// <summary>The rectangle's four sides: pairs of points for a discrete line, a closed run for a continuous one.
+		/// As in the library, (x, y) is the top left corner and the height runs down (screen y grows upward).</summary>
 		public void MakeRect(Rect _rect)
 		{
 			Vector2 a = new Vector2(_rect.x, _rect.y);
 			Vector2 b = new Vector2(_rect.x + _rect.width, _rect.y);
-			Vector2 c = new Vector2(_rect.x + _rect.width, _rect.y + _rect.height);
-			Vector2 d = new Vector2(_rect.x, _rect.y + _rect.height);
+			Vector2 c = new Vector2(_rect.x + _rect.width, _rect.y - _rect.height);
+			Vector2 d = new Vector2(_rect.x, _rect.y - _rect.height);
 			Vector2[] corners = lineType == LineType.Discrete ? new Vector2[] { a, b, b, c, c, d, d, a } : new Vector2[] { a, b, c, d, a };
 			System.Array.Copy(corners, points2, System.Math.Min(corners.Length, points2.Length));
 		}
