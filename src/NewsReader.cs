@@ -149,12 +149,10 @@ public class NewsReader
 						mNewsToDownload.Add(__s);
 					}
 				}
-				// With nothing to fetch the state becomes None while the request is kept, so the
-				// next Update sees the same finished request in state None, which neither step
-				// handles.
+				// With nothing to fetch the download ends here.
 				if (mNewsToDownload.Count == 0)
 				{
-					mState = State.None;
+					return true;
 				}
 				else
 				{
