@@ -126,7 +126,9 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal override Object CloneObject()
+		internal override Object CloneObject() { return Clone(null, null); }
+
+		internal GameObject Clone(Vector3? _position, Quaternion? _rotation)
 		{
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
 			GameObject copy = CloneHierarchy(null, map, true);
@@ -134,6 +136,8 @@ namespace UnityEngine
 			{
 				if (pair.Key is Component) ((Component)pair.Key).CopyTo((Component)pair.Value, map);
 			}
+			if (_position.HasValue) copy.transform.position = _position.Value;
+			if (_rotation.HasValue) copy.transform.rotation = _rotation.Value;
 			if (copy.mInScene)
 			{
 				copy.ForHierarchy(Engine.Register);

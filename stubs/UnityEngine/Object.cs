@@ -46,16 +46,13 @@ namespace UnityEngine
 			return copy;
 		}
 
+		/// <summary>The copy of an object is placed before its scripts awake, as in Unity.</summary>
 		public static Object Instantiate(Object _original, Vector3 _position, Quaternion _rotation)
 		{
-			Object copy = Instantiate(_original);
-			Transform t = copy is GameObject ? ((GameObject)copy).transform : (copy is Component ? ((Component)copy).transform : null);
-			if (t != null)
-			{
-				t.position = _position;
-				t.rotation = _rotation;
-			}
-			return copy;
+			GameObject go = _original is Component ? ((Component)_original).gameObject : _original as GameObject;
+			if (go == null) return Instantiate(_original);
+			GameObject copy = go.Clone(_position, _rotation);
+			return _original is Component ? (Object)copy.GetComponent(_original.GetType()) : copy;
 		}
 
 		/// <summary>Destroyed at the end of the current frame, or at once outside a frame.</summary>
