@@ -202,21 +202,24 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		public Material sharedMaterial;
-		bool mOwnMaterial;
+		Material mOwnMaterial;
 
-		/// <summary>This renderer's own material: the shared one is copied on first access, as in Unity.</summary>
+		/// <summary>
+		/// This renderer's own material: the shared one, or one assigned to it (a font's, another
+		/// renderer's), is copied on first access, as in Unity; only a copy made here is its own.
+		/// </summary>
 		public Material material
 		{
 			get
 			{
-				if (!mOwnMaterial)
+				if (sharedMaterial == null || !ReferenceEquals(sharedMaterial, mOwnMaterial))
 				{
 					sharedMaterial = sharedMaterial == null ? new Material() : new Material(sharedMaterial);
-					mOwnMaterial = true;
+					mOwnMaterial = sharedMaterial;
 				}
 				return sharedMaterial;
 			}
-			set { sharedMaterial = value; mOwnMaterial = true; }
+			set { sharedMaterial = value; }
 		}
 
 		public Bounds bounds
