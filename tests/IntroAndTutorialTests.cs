@@ -8,6 +8,7 @@ public class IntroAndTutorialTests : LevelScene
 {
 	readonly GameObject mIntro, mTitle;
 	readonly AudioClip[] mStartSounds = new AudioClip[3];
+	GameObject mTutorials;
 
 	/// <summary>Every level scene holds its title card under "Intro", the black fade playing as it loads, and the three start sounds.</summary>
 	public IntroAndTutorialTests()
@@ -61,5 +62,105 @@ public class IntroAndTutorialTests : LevelScene
 		Assert.Equal(1f, Alpha(wire));
 		Click(Snare.gameObject);
 		Assert.True(Heard(Snare.Audio));
+	}
+
+	/// <summary>The "Tutorials" object with its tutorial and its step overlays, hidden until their step shows them.</summary>
+	T Tutorials<T>(params string[] _steps) where T : Tutorial
+	{
+		mTutorials = NewRoot("Tutorials");
+		foreach (string step in _steps) Node(mTutorials, step, typeof(MeshRenderer)).SetActive(false);
+		return mTutorials.AddComponent<T>();
+	}
+
+	GameObject Step(string _name)
+	{
+		return mTutorials.transform.Find(_name).gameObject;
+	}
+
+	/// <summary>Loads the level and plays its intro; the tutorial starts as the intro ends.</summary>
+	void Begin()
+	{
+		Load();
+		Assert.True(RunUntil(() => World.GetState() == World.State.Editing, 6f));
+		Engine.Frames(1);
+	}
+
+	/// <summary>A player's drag: held a while on _go before moving to _to.</summary>
+	static void SlowDrag(GameObject _go, Vector3 _to)
+	{
+		Press(ScreenPoint(_go));
+		Engine.Frames(15);
+		Input.SetMousePosition(_to);
+		Engine.Frames(2);
+		Release();
+	}
+
+	[Fact]
+	public void Level1TutorialAsksForPlayModeAPreviewADragAndThePlayInTurn()
+	{
+		foreach (Clip spare in new[] { Hat, Kick }) UnityEngine.Object.Destroy(spare.gameObject);
+		Tutorials<TutorialLevel1>("Tutorial_01", "Tutorial_01.5", "Tutorial_02", "Tutorial_03", "Tutorial_04", "Tutorial_04.5");
+		Anim(Node(mTutorials, "Tutorial_03/Tut_hand_padre/Tut_hand_Movement"), 1f, "mano");
+		Begin();
+		GameObject step1 = Step("Tutorial_01");
+		Assert.True(step1.activeSelf && World.IsTutorialActive());
+		Assert.InRange(Alpha(step1), 0.01f, 0.1f);
+		Engine.Frames(30);
+		Assert.Equal(1f, Alpha(step1));
+
+		// The level's input waits: a click on a clip, beside the ROM's button, does nothing.
+		Click(Snare.gameObject);
+		Assert.False(World.Interface.IsPlayingClip() || Starter.IsPlayingStartAnim());
+		Assert.True(step1.activeSelf);
+
+		// Play mode: the ROM's button plays the song; holding on its timeline moves it; its stop
+		// button ends it.
+		Click(Rom.transform.Find("HUD_barraplane_bola").gameObject);
+		Assert.True(World.PlayingROM && Heard(Rom.Clip));
+		Assert.False(step1.activeSelf);
+		Assert.True(Step("Tutorial_01.5").activeSelf);
+		Bounds timeline = Rom.GetComponent<BoxCollider>().bounds;
+		Vector3 at = new Vector3(timeline.min.x + timeline.size.x * 0.75f, 0f, timeline.center.z);
+		Press(UnityEngine.Camera.main.WorldToScreenPoint(at));
+		Assert.Equal(at.x, Rom.transform.Find("HUD_barraplane_linea").position.x, 1);
+		Release();
+		Click(Rom.transform.Find("HUD_barraplane_bola_pause").gameObject);
+		Assert.False(World.PlayingROM || Heard(Rom.Clip) || Step("Tutorial_01.5").activeSelf);
+
+		// A clip's preview: a click beside it does nothing; the step ends with the preview.
+		GameObject step2 = Step("Tutorial_02");
+		Assert.True(step2.activeSelf);
+		Click(ScreenPoint(4.7f, -2.5f));
+		Assert.True(step2.activeSelf);
+		Click(Snare.gameObject);
+		Assert.True(Heard(Snare.Audio));
+		Assert.False(step2.activeSelf);
+		GameObject step3 = Step("Tutorial_03"), hand = step3.transform.Find("Tut_hand_padre").gameObject;
+		Assert.True(RunUntil(() => step3.activeSelf, 1f));
+
+		// A drag: dropped beside the container, the clip goes home and the hand shows again.
+		SlowDrag(Snare.gameObject, ScreenPoint(4.7f, -2.5f));
+		Assert.Equal(Snare.InitialPosition, Snare.Position);
+		Assert.True(hand.activeSelf && step3.activeSelf);
+		SlowDrag(Snare.gameObject, ScreenPoint(Container.gameObject));
+		Assert.Same(Snare, Container.Clip);
+		Engine.Frames(1);
+		Assert.False(step3.activeSelf);
+
+		// The play: the tutorial lets the Starter's animation and the level go on.
+		GameObject step4 = Step("Tutorial_04");
+		Assert.True(step4.activeSelf && World.IsTutorialActive());
+		Click(Starter.gameObject);
+		Assert.True(World.PlayingCircuit && Step("Tutorial_04.5").activeSelf);
+		Assert.False(step4.activeSelf || World.IsTutorialActive());
+		Assert.True(Starter.IsPlayingStartAnim());
+		Transform menu = Shown(EndLevelMenu).transform;
+		Assert.True(RunUntil(() => menu.Find("Completed").gameObject.activeSelf, 3f));
+		Assert.False(Step("Tutorial_04.5").activeSelf);
+
+		// Restarting the level leaves the finished tutorial hidden.
+		Click(menu.Find("Completed/Buttons/Restart/HUD_menus_restart").gameObject);
+		Assert.True(RunUntil(() => World.GetState() == World.State.Editing && Container.Clip == null, 2f));
+		Assert.False(World.IsTutorialActive() || step1.activeSelf);
 	}
 }
