@@ -9,6 +9,7 @@ public class TutorialLevel7 : Tutorial
 	{
 		None,
 		Tutorial1,
+		FinishingTutorial1,
 	}
 
 	Interface mInterface;
@@ -49,10 +50,16 @@ public class TutorialLevel7 : Tutorial
 				{
 					World.Instance().Comodines.Activate( type );
 					mInterface.UpdateComodinesView( false );
-					// Closes on the same frame as activation, with no wait for release as in level
-					// 6.
-					SetState( State.None );
+					SetState( State.FinishingTutorial1 );
 				}
+			}
+			break;
+		// Stays active until the button is released, so the activating press does not reach the
+		// board (and use the hint again) after the tutorial closes, as in level 6.
+		case State.FinishingTutorial1:
+			if ( ! Input.GetMouseButton(0) )
+			{
+				SetState( State.None );
 			}
 			break;
 		}

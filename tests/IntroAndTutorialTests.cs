@@ -163,4 +163,73 @@ public class IntroAndTutorialTests : LevelScene
 		Assert.True(RunUntil(() => World.GetState() == World.State.Editing && Container.Clip == null, 2f));
 		Assert.False(World.IsTutorialActive() || step1.activeSelf);
 	}
+
+	[Fact]
+	public void RestartingFromThePauseMenuStartsAnActiveTutorialAgain()
+	{
+		string[] buttons = { "HUD_menus_resume", "HUD_menus_main_menu", "HUD_menus_skip", "HUD_menus_restart" };
+		for (int i = 0; i < buttons.Length; ++i) Node(IngameMenu, buttons[i], typeof(BoxCollider)).transform.localPosition = new Vector3(3f + i, 0f, -4f);
+		Anim(Node(IngameMenu, "Restart game"), 0.3f, "Pulsado_boton_texto");
+		Tutorials<TutorialLevel1>("Tutorial_01", "Tutorial_01.5", "Tutorial_02", "Tutorial_03", "Tutorial_04", "Tutorial_04.5");
+		Node(mTutorials, "Tutorial_03/Tut_hand_padre/Tut_hand_Movement");
+		Begin();
+		Click(Rom.transform.Find("HUD_barraplane_bola").gameObject);
+		Click(Rom.transform.Find("HUD_barraplane_bola_pause").gameObject);
+		Assert.True(Step("Tutorial_02").activeSelf);
+
+		// The pause menu hides the tutorial; its Restart starts it again from the first step.
+		Click(Shown(BotonMenu));
+		Engine.Frames(30);
+		Assert.True(Shown(IngameMenu).activeSelf);
+		Assert.False(mTutorials.activeSelf);
+		Click(Shown(IngameMenu).transform.Find("HUD_menus_restart").gameObject);
+		Assert.True(RunUntil(() => mTutorials.activeSelf, 1f));
+		Assert.True(Step("Tutorial_01").activeSelf && World.IsTutorialActive());
+		Assert.False(Step("Tutorial_02").activeSelf);
+		Assert.Equal(World.State.Editing, World.GetState());
+	}
+
+	/// <summary>Level 5: a track button; 6 and 7: their hint (the other hint is the mistake); 14: a switcher.</summary>
+	[Theory]
+	[InlineData(5)]
+	[InlineData(6)]
+	[InlineData(7)]
+	[InlineData(14)]
+	public void OneStepTutorialEndsOnlyWhenItsObjectIsClicked(int _level)
+	{
+		string[] hints = { "ver_invalidos", "colocar_bien" }, sides = { "right", "left" };
+		for (int i = 0; i < 2; ++i)
+		{
+			Anim(Node(Comodines, hints[i], typeof(SphereCollider)), 0.3f, "pulsado").transform.localPosition = new Vector3(7.5f + i, 0f, -2.5f);
+			Node(Comodines, "comodin_" + sides[i] + "_pulsado");
+			Anim(Node(Comodines, "red_circle_comodin_" + sides[i]), 0.3f, "pulsado");
+		}
+		World.mNumComodinesShowError = World.mNumComodinesColocaBien = 2;
+		Switcher switcher = AddSwitcher("Switcher", 2.5f, -2.5f);
+		Connect(Starter, "SwitcherIn", switcher);
+		Connect(switcher, "ExitA", null);
+		Connect(switcher, "ExitB", null);
+		switcher.mSwitchValid = 1;
+		GameObject cross = Anim(Node(switcher.gameObject, "comodin_ficha_mal_colocada"), 0.5f, "animacion_comodin_cruz");
+		cross.SetActive(false);
+		Type type = Type.GetType("TutorialLevel" + _level + ", Assembly-CSharp");
+		typeof(IntroAndTutorialTests).GetMethod("Tutorials", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).MakeGenericMethod(type).Invoke(this, new object[] { new[] { "Tutorial_01" } });
+		foreach (string id in new[] { "ID_TUTORIAL_2_1_5", "ID_TUTORIAL_2_1_8" }) Label(mTutorials, "Tutorial_01/" + id).GetComponent<Text>().mTextID = id;
+		Begin();
+
+		Transform hud = Shown(Comodines).transform;
+		GameObject target = _level == 5 ? Shown(HUD).transform.Find("Hud_color_circle_04").gameObject : (_level == 14 ? switcher.gameObject : hud.Find(hints[_level - 6]).gameObject);
+		Click(_level == 6 || _level == 7 ? ScreenPoint(hud.Find(hints[7 - _level]).gameObject) : ScreenPoint(target) + new Vector3(0f, -60f, 0f));
+		Assert.True(World.IsTutorialActive() && Step("Tutorial_01").activeSelf);
+		Assert.Equal(new[] { 2, 2 }, new[] { World.Comodines.NumShowError, World.Comodines.NumColocaBien });
+
+		// The hints wait for the press to end, so that it does not reach the board too.
+		Press(ScreenPoint(target));
+		Assert.Equal(_level == 6 || _level == 7, World.IsTutorialActive());
+		Release();
+		Assert.False(World.IsTutorialActive() || Step("Tutorial_01").activeSelf);
+		Assert.Equal(new[] { _level == 6 ? 1 : 2, _level == 7 ? 1 : 2 }, new[] { World.Comodines.NumShowError, World.Comodines.NumColocaBien });
+		bool[] done = { World.CircuitTrack == Circuit.SoundType.Rythm, cross.activeSelf, Container.Clip == Snare, switcher.IsValid() };
+		Assert.Equal(new[] { 5, 6, 7, 14 }.Select(_l => _l == _level), done);
+	}
 }
