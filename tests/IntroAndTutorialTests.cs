@@ -65,11 +65,18 @@ public class IntroAndTutorialTests : LevelScene
 	}
 
 	/// <summary>The "Tutorials" object with its tutorial and its step overlays, hidden until their step shows them.</summary>
-	T Tutorials<T>(params string[] _steps) where T : Tutorial
+	void Tutorials(string _tutorial, params string[] _steps)
 	{
 		mTutorials = NewRoot("Tutorials");
 		foreach (string step in _steps) Node(mTutorials, step, typeof(MeshRenderer)).SetActive(false);
-		return mTutorials.AddComponent<T>();
+		mTutorials.AddComponent(_tutorial);
+	}
+
+	/// <summary>Level 1's tutorial: its six overlays and the hand that shows the drag.</summary>
+	void Level1Tutorial()
+	{
+		Tutorials("TutorialLevel1", "Tutorial_01", "Tutorial_01.5", "Tutorial_02", "Tutorial_03", "Tutorial_04", "Tutorial_04.5");
+		Anim(Node(mTutorials, "Tutorial_03/Tut_hand_padre/Tut_hand_Movement"), 1f, "mano");
 	}
 
 	GameObject Step(string _name)
@@ -99,8 +106,7 @@ public class IntroAndTutorialTests : LevelScene
 	public void Level1TutorialAsksForPlayModeAPreviewADragAndThePlayInTurn()
 	{
 		foreach (Clip spare in new[] { Hat, Kick }) UnityEngine.Object.Destroy(spare.gameObject);
-		Tutorials<TutorialLevel1>("Tutorial_01", "Tutorial_01.5", "Tutorial_02", "Tutorial_03", "Tutorial_04", "Tutorial_04.5");
-		Anim(Node(mTutorials, "Tutorial_03/Tut_hand_padre/Tut_hand_Movement"), 1f, "mano");
+		Level1Tutorial();
 		Begin();
 		GameObject step1 = Step("Tutorial_01");
 		Assert.True(step1.activeSelf && World.IsTutorialActive());
@@ -170,8 +176,7 @@ public class IntroAndTutorialTests : LevelScene
 		string[] buttons = { "HUD_menus_resume", "HUD_menus_main_menu", "HUD_menus_skip", "HUD_menus_restart" };
 		for (int i = 0; i < buttons.Length; ++i) Node(IngameMenu, buttons[i], typeof(BoxCollider)).transform.localPosition = new Vector3(3f + i, 0f, -4f);
 		Anim(Node(IngameMenu, "Restart game"), 0.3f, "Pulsado_boton_texto");
-		Tutorials<TutorialLevel1>("Tutorial_01", "Tutorial_01.5", "Tutorial_02", "Tutorial_03", "Tutorial_04", "Tutorial_04.5");
-		Node(mTutorials, "Tutorial_03/Tut_hand_padre/Tut_hand_Movement");
+		Level1Tutorial();
 		Begin();
 		Click(Rom.transform.Find("HUD_barraplane_bola").gameObject);
 		Click(Rom.transform.Find("HUD_barraplane_bola_pause").gameObject);
@@ -212,9 +217,8 @@ public class IntroAndTutorialTests : LevelScene
 		switcher.mSwitchValid = 1;
 		GameObject cross = Anim(Node(switcher.gameObject, "comodin_ficha_mal_colocada"), 0.5f, "animacion_comodin_cruz");
 		cross.SetActive(false);
-		Type type = Type.GetType("TutorialLevel" + _level + ", Assembly-CSharp");
-		typeof(IntroAndTutorialTests).GetMethod("Tutorials", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).MakeGenericMethod(type).Invoke(this, new object[] { new[] { "Tutorial_01" } });
-		foreach (string id in new[] { "ID_TUTORIAL_2_1_5", "ID_TUTORIAL_2_1_8" }) Label(mTutorials, "Tutorial_01/" + id).GetComponent<Text>().mTextID = id;
+		Tutorials("TutorialLevel" + _level, "Tutorial_01");
+		if (_level == 5) foreach (string id in new[] { "ID_TUTORIAL_2_1_5", "ID_TUTORIAL_2_1_8" }) Label(mTutorials, "Tutorial_01/" + id).GetComponent<Text>().mTextID = id;
 		Begin();
 
 		Transform hud = Shown(Comodines).transform;
@@ -231,5 +235,51 @@ public class IntroAndTutorialTests : LevelScene
 		Assert.Equal(new[] { _level == 6 ? 1 : 2, _level == 7 ? 1 : 2 }, new[] { World.Comodines.NumShowError, World.Comodines.NumColocaBien });
 		bool[] done = { World.CircuitTrack == Circuit.SoundType.Rythm, cross.activeSelf, Container.Clip == Snare, switcher.IsValid() };
 		Assert.Equal(new[] { 5, 6, 7, 14 }.Select(_l => _l == _level), done);
+	}
+
+	/// <summary>Level 9: hold the container Rythm_11; 17: the first nodes looper; then set its loops on the wheel.</summary>
+	[Theory]
+	[InlineData(9)]
+	[InlineData(17)]
+	public void HoldTutorialEndsOnceTheWheelChangesItsObjectsLoops(int _level)
+	{
+		GameObject number = Node(SetLoop, "Parent01/Circulos_numeros/number");
+		number.transform.parent.localPosition = new Vector3(0f, 0f, 1.5f);
+		(number.GetComponent<SphereCollider>() ?? number.AddComponent<SphereCollider>()).radius = 0.3f;
+		Container.name = "Rythm_11";
+		ClipContainer first = AddContainer("LoopFirst", 3f, -2.5f, Circuit.SoundType.Rythm, 2), last = AddContainer("LoopLast", 6.4f, -2.5f, Circuit.SoundType.Rythm, 2);
+		Connect(Starter, "LoopIn", first);
+		Wire loopWire = Connect(first, "LoopWire", last);
+		loopWire.mLoopTimes = 1;
+		GameObject go = Node(Root, "NodesLoopers/NodesLooper_0", typeof(SphereCollider));
+		go.transform.position = new Vector3(4.7f, 0f, -2.5f);
+		Node(go, "circulo_piezas_loop", typeof(MeshRenderer));
+		Anim(Node(go, "loop/circulo_piezas_loop_arrow", typeof(MeshRenderer)), 1f, "loop");
+		Node(go, "Particles_bluecircle_roto_one_wave", typeof(ParticleEmitter));
+		Node(go, "comodin_ficha_mal_colocada");
+		Label(go, "Numero");
+		NodesLooper looper = go.AddComponent<NodesLooper>();
+		looper.mFirstNode = first;
+		looper.mLastNode = last;
+		looper.mFirstWire = loopWire;
+		Tutorials("TutorialLevel" + _level, "Tutorial_01");
+		Begin();
+		GameObject target = _level == 9 ? Container.gameObject : go;
+		Func<int> loops = () => _level == 9 ? Container.LoopTimes : looper.LoopTimes;
+
+		// A short click is not the hold the step asks for.
+		Click(target);
+		Assert.True(World.IsTutorialActive() && Step("Tutorial_01").activeSelf);
+
+		Press(ScreenPoint(target));
+		Engine.Frames(45);
+		GameObject wheel = GameObject.Find("HUD_set_loop(Clone)");
+		Assert.True(wheel.activeSelf);
+		Input.SetMousePosition(ScreenPoint(wheel.transform.Find("Parent02/Circulos_numeros/number").gameObject));
+		Engine.Frames(2);
+		Assert.Equal(2, loops());
+		Assert.True(World.IsTutorialActive());
+		Release();
+		Assert.False(World.IsTutorialActive() || Step("Tutorial_01").activeSelf || wheel.activeSelf);
 	}
 }
