@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The level intro (the title card) and the tutorials, driven like a player.</summary>
-public class IntroAndTutorialTests : LevelScene
+public class IntroAndTutorialTests : InLevelScene
 {
 	readonly GameObject mIntro, mTitle;
 	readonly AudioClip[] mStartSounds = new AudioClip[3];
@@ -173,9 +173,6 @@ public class IntroAndTutorialTests : LevelScene
 	[Fact]
 	public void RestartingFromThePauseMenuStartsAnActiveTutorialAgain()
 	{
-		string[] buttons = { "HUD_menus_resume", "HUD_menus_main_menu", "HUD_menus_skip", "HUD_menus_restart" };
-		for (int i = 0; i < buttons.Length; ++i) Node(IngameMenu, buttons[i], typeof(BoxCollider)).transform.localPosition = new Vector3(3f + i, 0f, -4f);
-		Anim(Node(IngameMenu, "Restart game"), 0.3f, "Pulsado_boton_texto");
 		Level1Tutorial();
 		Begin();
 		Click(Rom.transform.Find("HUD_barraplane_bola").gameObject);
@@ -187,7 +184,7 @@ public class IntroAndTutorialTests : LevelScene
 		Engine.Frames(30);
 		Assert.True(Shown(IngameMenu).activeSelf);
 		Assert.False(mTutorials.activeSelf);
-		Click(Shown(IngameMenu).transform.Find("HUD_menus_restart").gameObject);
+		Click(MenuButton("HUD_menus_restart"));
 		Assert.True(RunUntil(() => mTutorials.activeSelf, 1f));
 		Assert.True(Step("Tutorial_01").activeSelf && World.IsTutorialActive());
 		Assert.False(Step("Tutorial_02").activeSelf);
@@ -202,21 +199,11 @@ public class IntroAndTutorialTests : LevelScene
 	[InlineData(14)]
 	public void OneStepTutorialEndsOnlyWhenItsObjectIsClicked(int _level)
 	{
-		string[] hints = { "ver_invalidos", "colocar_bien" }, sides = { "right", "left" };
-		for (int i = 0; i < 2; ++i)
-		{
-			Anim(Node(Comodines, hints[i], typeof(SphereCollider)), 0.3f, "pulsado").transform.localPosition = new Vector3(7.5f + i, 0f, -2.5f);
-			Node(Comodines, "comodin_" + sides[i] + "_pulsado");
-			Anim(Node(Comodines, "red_circle_comodin_" + sides[i]), 0.3f, "pulsado");
-		}
+		string[] hints = { "ver_invalidos", "colocar_bien" };
 		World.mNumComodinesShowError = World.mNumComodinesColocaBien = 2;
-		Switcher switcher = AddSwitcher("Switcher", 2.5f, -2.5f);
-		Connect(Starter, "SwitcherIn", switcher);
-		Connect(switcher, "ExitA", null);
-		Connect(switcher, "ExitB", null);
+		Switcher switcher = AddSwitch(false);
 		switcher.mSwitchValid = 1;
-		GameObject cross = Anim(Node(switcher.gameObject, "comodin_ficha_mal_colocada"), 0.5f, "animacion_comodin_cruz");
-		cross.SetActive(false);
+		GameObject cross = switcher.transform.Find("comodin_ficha_mal_colocada").gameObject;
 		Tutorials("TutorialLevel" + _level, "Tutorial_01");
 		if (_level == 5) foreach (string id in new[] { "ID_TUTORIAL_2_1_5", "ID_TUTORIAL_2_1_8" }) Label(mTutorials, "Tutorial_01/" + id).GetComponent<Text>().mTextID = id;
 		Begin();
@@ -243,28 +230,11 @@ public class IntroAndTutorialTests : LevelScene
 	[InlineData(17)]
 	public void HoldTutorialEndsOnceTheWheelChangesItsObjectsLoops(int _level)
 	{
-		GameObject number = Node(SetLoop, "Parent01/Circulos_numeros/number");
-		number.transform.parent.localPosition = new Vector3(0f, 0f, 1.5f);
-		(number.GetComponent<SphereCollider>() ?? number.AddComponent<SphereCollider>()).radius = 0.3f;
 		Container.name = "Rythm_11";
-		ClipContainer first = AddContainer("LoopFirst", 3f, -2.5f, Circuit.SoundType.Rythm, 2), last = AddContainer("LoopLast", 6.4f, -2.5f, Circuit.SoundType.Rythm, 2);
-		Connect(Starter, "LoopIn", first);
-		Wire loopWire = Connect(first, "LoopWire", last);
-		loopWire.mLoopTimes = 1;
-		GameObject go = Node(Root, "NodesLoopers/NodesLooper_0", typeof(SphereCollider));
-		go.transform.position = new Vector3(4.7f, 0f, -2.5f);
-		Node(go, "circulo_piezas_loop", typeof(MeshRenderer));
-		Anim(Node(go, "loop/circulo_piezas_loop_arrow", typeof(MeshRenderer)), 1f, "loop");
-		Node(go, "Particles_bluecircle_roto_one_wave", typeof(ParticleEmitter));
-		Node(go, "comodin_ficha_mal_colocada");
-		Label(go, "Numero");
-		NodesLooper looper = go.AddComponent<NodesLooper>();
-		looper.mFirstNode = first;
-		looper.mLastNode = last;
-		looper.mFirstWire = loopWire;
+		NodesLooper looper = AddLooper(2);
 		Tutorials("TutorialLevel" + _level, "Tutorial_01");
 		Begin();
-		GameObject target = _level == 9 ? Container.gameObject : go;
+		GameObject target = _level == 9 ? Container.gameObject : looper.gameObject;
 		Func<int> loops = () => _level == 9 ? Container.LoopTimes : looper.LoopTimes;
 
 		// A short click is not the hold the step asks for.
