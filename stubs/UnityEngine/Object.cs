@@ -99,12 +99,12 @@ namespace UnityEngine
 		public GameObject gameObject { get { return mGameObject; } }
 		public Transform transform { get { return mGameObject.transform; } }
 		public override string name { get { return mGameObject.name; } set { mGameObject.name = value; } }
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Animation animation { get { return GetComponent<Animation>(); } }
-		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
+		public Renderer renderer { get { return mGameObject.renderer; } }
+		public Collider collider { get { return mGameObject.collider; } }
+		public Animation animation { get { return mGameObject.animation; } }
+		public ParticleEmitter particleEmitter { get { return mGameObject.particleEmitter; } }
+		public AudioSource audio { get { return mGameObject.audio; } }
+		public Camera camera { get { return mGameObject.camera; } }
 
 		public T GetComponent<T>() where T : Component { return mGameObject.GetComponent<T>(); }
 		public Component GetComponent(Type _type) { return mGameObject.GetComponent(_type); }
