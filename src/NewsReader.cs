@@ -28,6 +28,7 @@ public class NewsReader
 	private OnNewsDownloadedDelegate mDelegate;
 	private State mState;
 	private List<string> mNewsToDownload = new List<string>();
+	private string mIdPieceDownloading;
 	
 	public NewsReader()
 	{
@@ -88,11 +89,14 @@ public class NewsReader
 	}
 
 	/// <summary>
-	/// Every image is written to the same file, so each download overwrites the one before.
+	/// Each image is written to a file named by its id, and the id is kept in the news list.
 	/// </summary>
 	bool UpdateDownloadingNewsImage()
 	{
-		SaveTextureToDisk("prueba.png", mWWW.texture as Texture2D);
+		SaveTextureToDisk(mIdPieceDownloading, mWWW.texture as Texture2D);
+		int __numNews = PlayerPrefs.GetInt(mPrefsNumNewsKey);
+		PlayerPrefs.SetString(mPrefsNewsKey + __numNews, mIdPieceDownloading);
+		PlayerPrefs.SetInt(mPrefsNumNewsKey, __numNews + 1);
 		if (mNewsToDownload.Count == 0)
 		{
 			return true;
@@ -173,22 +177,59 @@ public class NewsReader
 	/// </summary>
 	void DownloadPieceOfNews()
 	{
-		string __idPiece = mNewsToDownload[0];
-		mWWW = new WWW(ComposeGetNewsImageHeader(__idPiece));
+		mIdPieceDownloading = mNewsToDownload[0];
+		mWWW = new WWW(ComposeGetNewsImageHeader(mIdPieceDownloading));
 		mNewsToDownload.RemoveAt(0);
 	}
 
 	bool ExistPieceOfNews(string _id)
 	{
-		return false;
+		return IndexOfPieceOfNews(_id) != -1;
 	}
 
+	/// <summary>
+	/// Deletes each kept piece of news that the new summary no longer lists.
+	/// </summary>
 	void DeleteOldNews(List<string> _newNews)
 	{
+		for (int i = PlayerPrefs.GetInt(mPrefsNumNewsKey) - 1; i >= 0; --i)
+		{
+			string __id = PlayerPrefs.GetString(mPrefsNewsKey + i);
+			if (!_newNews.Contains(__id))
+			{
+				DeleteNews(__id);
+			}
+		}
 	}
 
+	/// <summary>
+	/// Removes the piece's file and its entry; the last entry takes its place, so the list stays dense.
+	/// </summary>
 	void DeleteNews(string _key)
 	{
+		int __idx = IndexOfPieceOfNews(_key);
+		if (__idx == -1)
+			return;
+
+		System.IO.File.Delete(Application.persistentDataPath + "/" + _key);
+		int __last = PlayerPrefs.GetInt(mPrefsNumNewsKey) - 1;
+		PlayerPrefs.SetString(mPrefsNewsKey + __idx, PlayerPrefs.GetString(mPrefsNewsKey + __last));
+		PlayerPrefs.DeleteKey(mPrefsNewsKey + __last);
+		PlayerPrefs.SetInt(mPrefsNumNewsKey, __last);
+	}
+
+	/// <summary>
+	/// Index of the id among the kept news, or -1.
+	/// </summary>
+	int IndexOfPieceOfNews(string _id)
+	{
+		int __numNews = PlayerPrefs.GetInt(mPrefsNumNewsKey);
+		for (int i = 0; i < __numNews; ++i)
+		{
+			if (PlayerPrefs.GetString(mPrefsNewsKey + i) == _id)
+				return i;
+		}
+		return -1;
 	}
 
 	// --------------------------------------------------------------------------------	

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Web;
@@ -63,10 +64,10 @@ public class ServerTests : GameTest
 		return HttpUtility.ParseQueryString(_request.Substring(_request.IndexOf('?')));
 	}
 
-	string Saved { get { return Path.Combine(Application.persistentDataPath, "prueba.png"); } }
+	static string Saved(string _id) { return Path.Combine(Application.persistentDataPath, _id); }
 
 	[Fact]
-	public void NewsImagesAreFetchedOneByOneAndSavedThenTheDelegateIsCalledOnce()
+	public void EachNewsImageIsKeptUnderItsIdOnlyNewOnesAreFetchedAndDroppedOnesAreDeleted()
 	{
 		Image("a.png", 0x89, (byte)'P', (byte)'N', (byte)'G', 1);
 		Image("b.png", 0x89, (byte)'P', (byte)'N', (byte)'G', 2, 2);
@@ -78,8 +79,23 @@ public class ServerTests : GameTest
 		Assert.StartsWith("/newssummary?", requests[0]);
 		Assert.Equal("a.png", Query(requests[1])["image"]);
 		Assert.Equal("b.png", Query(requests[2])["image"]);
-		// Every image is saved to the same file, so the last one stays.
-		Assert.Equal(File.ReadAllBytes(Path.Combine(mImages, "b.png")), File.ReadAllBytes(Saved));
+		Assert.Equal(File.ReadAllBytes(Path.Combine(mImages, "a.png")), File.ReadAllBytes(Saved("a.png")));
+		Assert.Equal(File.ReadAllBytes(Path.Combine(mImages, "b.png")), File.ReadAllBytes(Saved("b.png")));
+
+		// The server drops a and adds c: only c is fetched, a's file goes and b's stays.
+		File.Delete(Path.Combine(mImages, "a.png"));
+		Image("c.png", 3);
+		Assert.Equal(1, DownloadNews());
+		Assert.Equal(new[] { "c.png" }, mServer.Requests.Skip(4).Select(_r => Query(_r)["image"]));
+		Assert.False(File.Exists(Saved("a.png")));
+		Assert.True(File.Exists(Saved("b.png")));
+		Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(Saved("c.png")));
+
+		// After a restart a fresh reader knows both kept pieces and fetches no image.
+		Engine.Reset();
+		Core.Create();
+		Assert.Equal(1, DownloadNews());
+		Assert.Equal(6, mServer.Requests.Length);
 	}
 
 	public enum Case { BadHash, ServerError, NoServer, NoImages }
@@ -96,7 +112,7 @@ public class ServerTests : GameTest
 		if (_case != Case.NoServer) Serve(_case == Case.ServerError ? mImages + "-gone" : mImages, _case == Case.BadHash ? "another password" : null);
 
 		Assert.Equal(1, DownloadNews());
-		Assert.False(File.Exists(Saved));
+		Assert.False(File.Exists(Saved("a.png")));
 		if (mServer != null) Assert.Single(mServer.Requests);
 	}
 
