@@ -9,8 +9,8 @@ static class Program
 	static void Main()
 	{
 		Screen.SetResolution(1280, 720, false);
-		Application.persistentDataPath = Environment.GetEnvironmentVariable("CIRCUITS_DATA")
-			?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Circuits");
+		Application.persistentDataPath = Environment.GetEnvironmentVariable("GAME_DATA")
+			?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Core.mGameName);
 
 		Core.Create();
 		Engine.Frames(3);

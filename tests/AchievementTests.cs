@@ -40,8 +40,8 @@ public class AchievementTests : GameTest
 	[Fact]
 	public void WithoutTheStoreTheGameRunsInEnglishAndKeepsAchievementsInPlayerPrefs()
 	{
-		using (new StoreSetting("CIRCUITS_STEAM_LANGUAGE", "spanish"))
-		using (new StoreSetting("CIRCUITS_STEAM_RUNNING", "0"))
+		using (new StoreSetting("STORE_LANGUAGE", "spanish"))
+		using (new StoreSetting("STORE_RUNNING", "0"))
 			Core.Create();
 		Core core = Core.Instance();
 		Assert.Equal(LanguageManager.SupportedLanguage.English, core.LanguageManager.GetActiveLanguage());

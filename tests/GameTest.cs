@@ -13,7 +13,7 @@ public abstract class GameTest : IDisposable
 	{
 		Engine.Reset();
 		Screen.SetResolution(1280, 720, false);
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "circuits-test-" + Guid.NewGuid().ToString("N"));
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 	}
 
 	public virtual void Dispose()

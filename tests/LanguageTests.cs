@@ -19,7 +19,7 @@ public class LanguageTests : GameTest
 	[Fact]
 	public void CoreBootsInTheStoreLanguageAndTextShowsItsStringsInIt()
 	{
-		using (new StoreSetting("CIRCUITS_STEAM_LANGUAGE", "spanish")) Core.Create();
+		using (new StoreSetting("STORE_LANGUAGE", "spanish")) Core.Create();
 		Text text = NewText("ID_PLAY");
 		Engine.Frame(1f / 60f);
 
@@ -44,7 +44,7 @@ public class LanguageTests : GameTest
 	[InlineData("german", Language.English)]
 	public void StoreLanguageNamesPickTheLanguageAndItsFont(string _storeLanguage, Language _expected)
 	{
-		using (new StoreSetting("CIRCUITS_STEAM_LANGUAGE", _storeLanguage)) Core.Create();
+		using (new StoreSetting("STORE_LANGUAGE", _storeLanguage)) Core.Create();
 		LanguageManager languages = Core.Instance().LanguageManager;
 		Assert.Equal(_expected, languages.GetActiveLanguage());
 		Assert.Equal(_expected.ToString(), languages.GetFont().name);

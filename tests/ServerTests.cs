@@ -11,7 +11,7 @@ using Xunit;
 /// <summary>News and coupons through Core's Update against the server stand-in on localhost:8081.</summary>
 public class ServerTests : GameTest
 {
-	readonly string mImages = Path.Combine(Path.GetTempPath(), "circuits-news-" + Guid.NewGuid().ToString("N"));
+	readonly string mImages = Path.Combine(Path.GetTempPath(), "news-" + Guid.NewGuid().ToString("N"));
 	GameServer mServer;
 
 	public ServerTests()

@@ -1,6 +1,6 @@
 // Stand-in for the store client library (ManagedSteam): no network and no store. Its settings are
-// environment variables: CIRCUITS_STEAM_LANGUAGE is the current game language ("english" when
-// unset), and CIRCUITS_STEAM_RUNNING=0 makes Initialize fail, as when no store client runs.
+// environment variables: STORE_LANGUAGE is the current game language ("english" when
+// unset), and STORE_RUNNING=0 makes Initialize fail, as when no store client runs.
 using System;
 using System.Collections.Generic;
 
@@ -23,12 +23,12 @@ namespace ManagedSteam
 
 		public static Steam Initialize()
 		{
-			if (Environment.GetEnvironmentVariable("CIRCUITS_STEAM_RUNNING") == "0")
+			if (Environment.GetEnvironmentVariable("STORE_RUNNING") == "0")
 			{
 				throw new InvalidOperationException("Steam is not running");
 			}
 			Steam steam = new Steam();
-			steam.Apps = new Apps(Environment.GetEnvironmentVariable("CIRCUITS_STEAM_LANGUAGE") ?? "english");
+			steam.Apps = new Apps(Environment.GetEnvironmentVariable("STORE_LANGUAGE") ?? "english");
 			steam.Stats = new Stats();
 			steam.Running = true;
 			Last = steam;

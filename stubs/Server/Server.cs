@@ -1,6 +1,6 @@
 // Stands in for the game's web server, which NewsReader and CouponExchanger call at
 // localhost:8081. A plain stand-in: /newssummary lists the files of a folder in the form the
-// reader parses, signed as the reader checks it (Utils.sha256 of the summary, "Circuits" and the
+// reader parses, signed as the reader checks it (Utils.sha256 of the summary, the game's name and the
 // reader's input password as it stands in its code); /images answers each file's bytes; and
 // /usecoupon always refuses (a coupon unlocks content, so its check stays in force).
 // Start: dotnet run --project stubs/Server -- path/to/images
@@ -68,7 +68,7 @@ public class GameServer
 		{
 		case "/newssummary":
 			string summary = "1" + string.Concat(Images().Select(_id => _id + "|"));
-			body = Encoding.UTF8.GetBytes(summary + "#" + Utils.sha256(summary + "Circuits" + mInputPassword));
+			body = Encoding.UTF8.GetBytes(summary + "#" + Utils.sha256(summary + Core.mGameName + mInputPassword));
 			break;
 		case "/images":
 			string id = _request.QueryString["image"];

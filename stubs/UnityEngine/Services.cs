@@ -80,7 +80,7 @@ namespace UnityEngine
 		public static string loadedLevelName = "";
 
 		/// <summary>Where PlayerPrefs and saved files go; the host sets it.</summary>
-		public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "circuits-data");
+		public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-data");
 
 		/// <summary>No scene exists: the objects not kept by DontDestroyOnLoad go, and loadedLevelName is set, at the end of the frame.</summary>
 		public static void LoadLevel(string _name) { Engine.LoadLevel(_name); }
