@@ -351,6 +351,7 @@ public class ClipContainer : Piece
 				// UpdateLooping; a single play sends the signal at once.
 				if(mLoopTimes > 1)
 				{
+					mLoopCounter = 0;
 					SetState(State.Looping, _piece);
 	
 					mTimer = mClip.GetAudioLength(mLoopCounter);
@@ -479,10 +480,10 @@ public class ClipContainer : Piece
 						_info.AddClip(mClip.GetAudioName(i), active);
 					}
 				}
-				else
+				else if(mClipValid != -1)
 				{
 					// With no clip placed, the expected clip named by mClipValid is added in place
-					// of the missing one, marked inactive.
+					// of the missing one, marked inactive; a node that expects none (-1) adds nothing.
 					Clip clip = World.Instance().Circuit.GetClipByIdx(mClipValid);
 					for(int i=0; i<mLoopTimes; ++i)
 					{

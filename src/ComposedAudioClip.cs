@@ -111,9 +111,9 @@ public class ComposedAudioClip
         }
         mPartialBuildClipIdx = 0;
         mPartialBuildOutputIdx = 0;
-        // The clip and buffer are only reallocated when the length has changed; otherwise the
-        // buffer is zeroed so old mixes do not add up.
-        if (mAudioClip == null || mAudioClip.samples != mSamplesLength)
+        // The clip and buffer are only reallocated when the length has changed or no partial build
+        // has allocated the buffer yet; otherwise the buffer is zeroed so old mixes do not add up.
+        if (mAudioClip == null || mPartialBuildBuffer == null || mAudioClip.samples != mSamplesLength)
         {
             // Get rid of old clip
             if (mAudioClip != null)

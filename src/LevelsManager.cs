@@ -153,8 +153,7 @@ public class LevelsManager
 		
 		for (int i = 0; i < mNumLevels; ++i)
 		{
-			// Levels never played keep playTime 0, so they always count here as well.
-			if (mLevels[i].playTime <= _time)
+			if (mLevels[i].state == LevelState.Opened && mLevels[i].playTime <= _time)
 			{
 				numLevels++;
 			}

@@ -42,7 +42,7 @@ public class ROM : Playable
 		collider.center = new Vector3(
 			collider.center.x + 
 			(collider.size.x - origXSize)/2,
-			collider.center.x,
+			collider.center.y,
 			collider.center.z);
 		
 		Bounds bounds = collider.bounds;

@@ -84,8 +84,9 @@ public class Sprite
         // An unknown name makes Find return null, and the ActivateFrame call below then fails on
         // it.
         Animation lActiveAnim = mAnimations.Find(item => item.mName == _anim);
-        // Replaying the current animation keeps its frame position and ignores _initialFrame.
-        if (lActiveAnim != mActiveAnim)
+        // Replaying the current animation keeps its frame position and ignores _initialFrame,
+        // unless it has ended, in which case it starts again.
+        if (lActiveAnim != mActiveAnim || mAnimEnded)
         {
             mActiveAnim = lActiveAnim;
             mActiveFrame = _initialFrame;
@@ -173,6 +174,7 @@ public class Sprite
 	public void Stop()
 	{
 		mActiveAnim = null;
+		mAnimEnded = true;
 	}
 
     private void CalculateVertexOrder()

@@ -48,6 +48,11 @@ public class TutorialLevel17 : Tutorial
 		switch( mState )
 		{
 		case State.Tutorial1:
+			// A new press starts the hold again, so the time of an earlier one does not count.
+			if ( Input.GetMouseButtonDown(0) )
+			{
+				mMouseDown = false;
+			}
 			if ( Input.GetMouseButton(0) )
 			{
 				NodesLooper looper = mInterface.GetNodesLooperUnderPosition( Input.mousePosition );

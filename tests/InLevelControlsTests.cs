@@ -57,7 +57,9 @@ public class InLevelControlsTests : InLevelScene
 	[Fact]
 	public void RomButtonPlaysTheSongAndTheTimelineScrubsItUntilTheButtonStopsIt()
 	{
+		Rom.GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
 		Load();
+		Assert.Equal(0.2f, Rom.GetComponent<BoxCollider>().center.y);
 		Click(Rom.transform.Find("HUD_barraplane_bola").gameObject);
 		Assert.True(World.PlayingROM);
 		Assert.True(Heard(Rom.mAudio));

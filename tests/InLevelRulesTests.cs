@@ -152,6 +152,18 @@ public class InLevelRulesTests : InLevelScene
 		Assert.True(Core.Instance().SocialManager.HasAchievement("ACH_CIR_12"));
 	}
 
+	[Fact]
+	public void ANodesLooperPlaysAllOfTheContainersRepeatsAgainOnItsNextPass()
+	{
+		Container.mLoopTimes = 2;
+		NodesLooper looper = AddLooper(2);
+		looper.mFirstWire.mLoopTimes = 2;
+		Load();
+		PlaySnare();
+		// The signal leaves the container a second time, once the second pass has begun its last repeat.
+		Assert.True(RunUntil(() => looper.mFirstWire.LoopCounter == 2, 3f));
+	}
+
 	/// <summary>A switcher on the bass layer turns only while that layer is heard; past its last exit it comes back to the first.</summary>
 	[Theory]
 	[InlineData("Hud_color_circle_01", 2, 0)]

@@ -237,12 +237,16 @@ public class IntroAndTutorialTests : InLevelScene
 		GameObject target = _level == 9 ? Container.gameObject : looper.gameObject;
 		Func<int> loops = () => _level == 9 ? Container.LoopTimes : looper.LoopTimes;
 
-		// A short click is not the hold the step asks for.
-		Click(target);
+		// A short hold is not the hold the step asks for, and its time does not count toward the next.
+		Press(ScreenPoint(target));
+		Engine.Frames(30);
+		Release();
 		Assert.True(World.IsTutorialActive() && Step("Tutorial_01").activeSelf);
 
 		Press(ScreenPoint(target));
-		Engine.Frames(45);
+		Engine.Frames(20);
+		Assert.Null(GameObject.Find("HUD_set_loop(Clone)"));
+		Engine.Frames(25);
 		GameObject wheel = GameObject.Find("HUD_set_loop(Clone)");
 		Assert.True(wheel.activeSelf);
 		Input.SetMousePosition(ScreenPoint(wheel.transform.Find("Parent02/Circulos_numeros/number").gameObject));

@@ -107,6 +107,16 @@ public class LevelTests : LevelScene
 	}
 
 	[Fact]
+	public void APassThroughNodeThatExpectsNoClipAddsNothingToTheSoundMap()
+	{
+		Container.mPasable = true;
+		Container.mClipValid = -1;
+		Load();
+		Click(Starter.gameObject);
+		Assert.Equal(BackToBack(0f, "kick"), Samples(Core.Instance().SoundManager.ClipMixer.Clip));
+	}
+
+	[Fact]
 	public void ReachingTheStopWithTheRightClipCompletesTheLevelSavesItAndGoesToTheNext()
 	{
 		Load(1);
@@ -118,6 +128,7 @@ public class LevelTests : LevelScene
 		Assert.Equal(LevelsManager.LevelState.Opened, saved.GetLevelInfoByIdx(0).state);
 		Assert.True(saved.GetLevelInfoByIdx(0).perfect);
 		Assert.InRange(saved.GetLevelInfoByIdx(0).playTime, 0.5f, Time.time);
+		Assert.Equal(1, saved.GetNumLevelsPlayTime(Time.time));
 		Assert.Equal(LevelsManager.LevelState.Ready, saved.GetLevelInfoByIdx(1).state);
 
 		Click(menu.Find("Completed/Buttons/NextLevel/HUD_menus_next_level").gameObject);

@@ -128,6 +128,14 @@ public class SoundTests : GameTest
 		Assert.False(partial.PartialBuild());
 		while (!partial.PartialBuild()) { }
 		Assert.Equal(expected, Read(partial.Clip, partial.Clip.samples));
+
+		// Cleared after a full build, the same clips build again in parts.
+		whole.Clear();
+		whole.AddClip(kickClip, kick.Data, 0f, 0);
+		whole.AddClip(hatClip, hat.Data, 0.1f, 4410);
+		Assert.True(whole.InitPartialBuild());
+		while (!whole.PartialBuild()) { }
+		Assert.Equal(expected, Read(whole.Clip, whole.Clip.samples));
 	}
 
 	[Theory]

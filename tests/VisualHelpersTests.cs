@@ -92,6 +92,11 @@ public class VisualHelpersTests : GameTest
 		// Past the last frame: a loop starts again at the first, otherwise the last is held.
 		Assert.Equal(_loop, sprite.IsPlaying());
 		AssertUVs(CellUVs(_loop ? 2 : 7), quad.GetComponent<MeshFilter>().mesh.uv);
+
+		// Played again, it runs from its first frame.
+		sprite.PlayAnim("spin");
+		Assert.True(sprite.IsPlaying());
+		AssertUVs(CellUVs(2), quad.GetComponent<MeshFilter>().mesh.uv);
 	}
 
 	[Fact]
