@@ -950,7 +950,7 @@ public class CircuitsEditor : MonoBehaviour
 
     /// <summary>
     /// Choosing DeleteAll does not switch action; it opens the confirmation box instead. Any
-    /// pending wire start point is dropped on every action change.
+    /// pending wire start point, with its marker and preview line, is dropped on every action change.
     /// </summary>
     private void OnGUIActions()
 	{
@@ -966,7 +966,8 @@ public class CircuitsEditor : MonoBehaviour
 			{
 				SetAction(_active);
 			}
-			mFirstPointValid = false;
+			HideFirstPoint();
+			mCreatingWireObject.SetActive(false);
 		}
 		GUILayout.EndVertical();
 	}

@@ -77,12 +77,13 @@ public class Stop : Piece
 		switch (_action)
 		{
 			case Circuit.Action.PrepareClipBuild:
-			// Preparing a build, stopping and resetting all hide the sockets so a new run starts
-			// without the effect.
+			// Preparing a build, stopping and resetting all hide the sockets and end their effect, so a
+			// new run starts without it.
 			case Circuit.Action.Stop:
 			case Circuit.Action.Reset:
 				for(int i = 0; i < mTomasTierra.Length; i++)
 					mTomasTierra[i].SetActive(false);
+				mEndingAnim = false;
 				break;
 		}
 	}
@@ -102,6 +103,7 @@ public class Stop : Piece
 		mEndingAnimIdx = 0;
 		mEndingAnim =  true;
 		
+		mTomasTierra[0].SetActive(true);
 		mTomasTierra[0].animation.Stop();
 		mTomasTierra[0].animation.Play();
 		

@@ -216,8 +216,9 @@ public class TutorialLevel1 : Tutorial
 			}
 			else if ( mMovingClip != null )
 			{
-				// A release within 0.2 s is a tap, which toggles preview playback of that clip.
-				if ( mTimer <= 0.2f )
+				// A release within 0.2 s that has not moved the clip is a tap, which toggles preview
+				// playback of that clip.
+				if ( mTimer <= 0.2f && ( mMouseInitialPosition - (Vector2)Input.mousePosition ).magnitude <= 1.0f )
 				{
 					if ( mMovingClip == mClipPlaying )
 					{
