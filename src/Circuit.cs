@@ -112,12 +112,12 @@ public class Circuit {
 		if (_times != null && mROM != null) {
 			// The complete mixer must exist before BuildTracks, because every parsed sound is also
 			// added to it.
-			mTrackClips[3] = new ClipMixer();
+			mTrackClips[(int)SoundType.Complete] = new ClipMixer();
 			
 			BuildTracks(_times, _cs);
 			
 			// Reading Clip builds the AudioClip from all the buffers.
-			mROM.mAudio = mTrackClips[3].Clip;			// track 3 es el que lleva todos los sonidos juntos
+			mROM.mAudio = mTrackClips[(int)SoundType.Complete].Clip;			// track 3 es el que lleva todos los sonidos juntos
 		}
 	}
 	
@@ -249,15 +249,15 @@ public class Circuit {
 	}
 	
 	public AudioClip MelodyClip {
-		get { return (mTrackClips[1] != null ? mTrackClips[1].Clip : null); }
+		get { return (mTrackClips[(int)SoundType.Melody] != null ? mTrackClips[(int)SoundType.Melody].Clip : null); }
 	}
 	
 	public AudioClip BassClip {
-		get { return (mTrackClips[0] != null ? mTrackClips[0].Clip : null); }
+		get { return (mTrackClips[(int)SoundType.Bass] != null ? mTrackClips[(int)SoundType.Bass].Clip : null); }
 	}
 	
 	public AudioClip RythmClip {
-		get { return (mTrackClips[2] != null ? mTrackClips[2].Clip : null); }
+		get { return (mTrackClips[(int)SoundType.Rythm] != null ? mTrackClips[(int)SoundType.Rythm].Clip : null); }
 	}
 	
 	public void ChangeROMTrack(SoundType _st) {
@@ -416,12 +416,12 @@ public class Circuit {
 				ClipMixer cm = null;
 
 				// The complete section has no mixer of its own. It passes null and its sounds go
-				// only into mTrackClips[3].
-				if (i != 3) {
+				// only into the complete mixer.
+				if (i != (int)SoundType.Complete) {
 					cm = new ClipMixer();
 				}
 
-				BuildTrack(_cs, track, ref cm, (i == 3));
+				BuildTrack(_cs, track, ref cm, (i == (int)SoundType.Complete));
 				
 				if (cm != null) {
 					mTrackClips[i] = cm;
@@ -514,7 +514,7 @@ public class Circuit {
 					}
 										
 					// y siempre en la complete
-					mTrackClips[3].AddAudioBuffer(ab, timeToPlay, true);
+					mTrackClips[(int)SoundType.Complete].AddAudioBuffer(ab, timeToPlay, true);
 					
 					// Sounds on one line play back to back, with each start offset by the previous
 					// sound's length.

@@ -210,7 +210,7 @@ public class CircuitsEditor : MonoBehaviour
             // Clicks that land on the tool window (x up to 100, y from 284 up) while the menu is
             // visible are ignored, so pressing a GUI button does not also place or select
             // something on the grid underneath.
-            mMouseButtonsDown[btn] = mMenuVisible && Input.mousePosition.x <= 100 && Input.mousePosition.y >= 284 ? false : Input.GetMouseButtonDown(btn);
+            mMouseButtonsDown[btn] = mMenuVisible && Input.mousePosition.x <= mToolWndWidth && Input.mousePosition.y >= 284 ? false : Input.GetMouseButtonDown(btn);
 		}
 
 		Vector2 point = GetPointUnderMouse();
@@ -845,8 +845,7 @@ public class CircuitsEditor : MonoBehaviour
 
             case NodeType.ROM:
                 rect = new VectorLine("rect", new Vector2[4 * 2], Color.blue, null, 2);
-                // Rectangle width reuses mToolWndWidth, which is 100 pixels.
-                rect.MakeRect(new Rect(pos.x - 50, pos.y -25, mToolWndWidth, -50));
+                rect.MakeRect(new Rect(pos.x - 50, pos.y -25, 100, -50));
                 rect.Draw();
                 rect.vectorObject.transform.parent = gameObject.transform;
 
@@ -1162,7 +1161,7 @@ public class CircuitsEditor : MonoBehaviour
 	/// </summary>
 	public Vector3 ScreenToWorld(Vector2 _pos, float _y = 0f)
 	{
-		return new Vector3(_pos.x / mToolWndWidth, _y, (mBuildedHeight - _pos.y) / -100);
+		return new Vector3(_pos.x / 100, _y, (mBuildedHeight - _pos.y) / -100);
 	}
 
 	public Vector3 GridToWorldPos(Vector2 _point, float _y = 0f)

@@ -33,9 +33,8 @@ public class CreditsMenu : Menu
 
         mBack.transform.position = ResolutionAdjuster.AdjustPositionToLeft(mBack.transform.position);
 
-        // 25 matches LevelsManager.mNumLevels, so the achievement fires once every level has been
-        // completed.
-        if (Core.Instance().LevelsManager.GetNumFinishedLevels() == 25)
+        // The achievement fires once every level has been completed.
+        if (Core.Instance().LevelsManager.GetNumFinishedLevels() == LevelsManager.mNumLevels)
         {
             Core.Instance().SocialManager.SetAchievement("ACH_CIR_11");
         }

@@ -428,7 +428,7 @@ public class Interface
 					break;
 				case EndLevelMenuAction.NextLevel:
 					int lNextLevel = Core.Instance().ActiveLevel + 1;
-					if (lNextLevel <= 25)
+					if (lNextLevel <= LevelsManager.mNumLevels)
 					{
 						Core.Instance().ActiveLevel = lNextLevel;
 						mFadingToLevel = "06_carga_level";
@@ -594,10 +594,9 @@ public class Interface
 						Core.Instance().SocialManager.SetAchievement("ACH_CIR_14");
 					}
 
-					// 25 is the last level index used here; skipping past it goes back to the main
-					// menu, whereas finishing the last level (NextLevel in the end menu) loads the
-					// game-completed scene.
-					if (lNextLevel <= 25)
+					// Skipping past the last level goes back to the main menu, whereas finishing the
+					// last level (NextLevel in the end menu) loads the game-completed scene.
+					if (lNextLevel <= LevelsManager.mNumLevels)
 					{
 						Core.Instance().ActiveLevel = lNextLevel;
 						mFadingToLevel = "06_carga_level";

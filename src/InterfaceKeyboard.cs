@@ -152,7 +152,7 @@ public class InterfaceKeyboard : Interface
 			if(speedUpClips)
 			{
 				// 8x speed while held; the release branch below restores 1x at full volume.
-				SetCircuitClipSpeed(8f, mCircuitSpeedUpVolume);
+				SetCircuitClipSpeed(mCircuitSpeedUpValue, mCircuitSpeedUpVolume);
 				mClipSpeededUp = true;
 				mTimerSpeededUp = 0f;
 			}

@@ -115,7 +115,7 @@ public class Switcher : Piece
 				if(_param <= mRomInitialTime)
 					ChangeTextureTo( mInnerTexture);
 				else if(_param >= mRomFinalTime)
-					ChangeTextureTo(mPuntoEntrada.mEnergyTextures[4]);
+					ChangeTextureTo(mPuntoEntrada.mEnergyTextures[(int)Circuit.SoundType.PLAY]);
 			}
 			break;
 			case Circuit.Action.RomPlayStopped:
@@ -160,7 +160,7 @@ public class Switcher : Piece
 		// Only the wire of the selected option gets the signal; the option's exit maps its sorted
 		// position back to the pin's index.
 		mOutputPin.OnExitSignal(this, mOptions[mActiveSwitch].exit);
-		ChangeTextureTo(mPuntoEntrada.mEnergyTextures[4]);
+		ChangeTextureTo(mPuntoEntrada.mEnergyTextures[(int)Circuit.SoundType.PLAY]);
 	}
 
 	public override void BuildSoundMap(SoundManager.SoundMapInfo _info, Piece _parent)

@@ -359,15 +359,15 @@ public class TutorialLevel1 : Tutorial
 		case State.Tutorial1:
 			mPlayingClip = false;
             mTutorial1.SetActive( true );
-            AddObjectToFadeIn( mTutorial1, 0.5f );
+            AddObjectToFadeIn( mTutorial1, DefaultFadeTime );
             break;
 		case State.WaitingTutorial1:
 			mTutorial1_5.SetActive( true );
-            AddObjectToFadeIn( mTutorial1_5, 0.5f );
+            AddObjectToFadeIn( mTutorial1_5, DefaultFadeTime );
             break;
 		case State.Tutorial2:
 			mTutorial2.SetActive( true );
-            AddObjectToFadeIn( mTutorial2, 0.5f );
+            AddObjectToFadeIn( mTutorial2, DefaultFadeTime );
             break;
 		case State.Tutorial3:
 			// The hand hint is re-enabled here because a drag in Tutorial3 hides it.
@@ -375,15 +375,15 @@ public class TutorialLevel1 : Tutorial
 			mTutorial3.SetActive( true );
 			mHandPadre.transform.Find( "Tut_hand_Movement" ).animation.Stop();
 			mHandPadre.transform.Find( "Tut_hand_Movement" ).animation.Play();
-            AddObjectToFadeIn( mTutorial3, 0.5f );
+            AddObjectToFadeIn( mTutorial3, DefaultFadeTime );
             break;
 		case State.Tutorial4:
 			mTutorial4.SetActive( true );
-            AddObjectToFadeIn( mTutorial4, 0.5f );
+            AddObjectToFadeIn( mTutorial4, DefaultFadeTime );
             break;
 		case State.WaitingTutorial4:
 			mTutorial4_5.SetActive( true );
-            AddObjectToFadeIn( mTutorial4_5, 0.5f );
+            AddObjectToFadeIn( mTutorial4_5, DefaultFadeTime );
             break;
 		}
 	}

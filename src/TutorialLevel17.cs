@@ -70,7 +70,7 @@ public class TutorialLevel17 : Tutorial
 
 						// The loop interface is requested on every frame the hold stays past 0.7
 						// s.
-						if ( mMouseTimer >= 0.7f )
+						if ( mMouseTimer >= Interface.mSetLoopTime )
 						{
 							mInterface.ShowSetLoopInterface( mNodesLooper );
 						}
@@ -123,7 +123,7 @@ public class TutorialLevel17 : Tutorial
 		case State.Tutorial1:
 			mMouseDown = false;
 			mTutorial1.SetActive( true );
-            AddObjectToFadeIn( mTutorial1, 0.5f );
+            AddObjectToFadeIn( mTutorial1, DefaultFadeTime );
             break;
 		}
 	}

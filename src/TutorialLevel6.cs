@@ -99,7 +99,7 @@ public class TutorialLevel6 : Tutorial
 		{
 		case State.Tutorial1:
 			mTutorial1.SetActive( true );
-            AddObjectToFadeIn( mTutorial1, 0.5f );
+            AddObjectToFadeIn( mTutorial1, DefaultFadeTime );
             break;
 		}
 	}

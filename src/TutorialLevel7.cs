@@ -97,7 +97,7 @@ public class TutorialLevel7 : Tutorial
 		{
 		case State.Tutorial1:
 			mTutorial1.SetActive( true );
-            AddObjectToFadeIn( mTutorial1, 0.5f );
+            AddObjectToFadeIn( mTutorial1, DefaultFadeTime );
             break;
 		}
 	}

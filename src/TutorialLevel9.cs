@@ -68,7 +68,7 @@ public class TutorialLevel9 : Tutorial
 					{
 						mMouseTimer += Time.deltaTime;
 
-						if ( mMouseTimer >= 0.7f )
+						if ( mMouseTimer >= Interface.mSetLoopTime )
 						{
 							mInterface.ShowSetLoopInterface( mContainer );
 						}
@@ -121,7 +121,7 @@ public class TutorialLevel9 : Tutorial
 		case State.Tutorial1:
 			mMouseDown = false;
 			mTutorial1.SetActive( true );
-            AddObjectToFadeIn( mTutorial1, 0.5f );
+            AddObjectToFadeIn( mTutorial1, DefaultFadeTime );
             break;
 		}
 	}
