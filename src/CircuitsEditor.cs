@@ -255,7 +255,7 @@ public class CircuitsEditor : MonoBehaviour
     {
 		if (mInvalid)
 		{
-			GUILayout.Label(string.Format("  ERROR!! No hay comunicacion entre el editor y el inspector. Solucion: para el juego, selecciona el objeto CircuitsEditor en el hierarchy y dale a jugar"));
+			GUILayout.Label("  ERROR!! No hay comunicacion entre el editor y el inspector. Solucion: para el juego, selecciona el objeto CircuitsEditor en el hierarchy y dale a jugar");
 			return;
 		}
 
@@ -658,8 +658,8 @@ public class CircuitsEditor : MonoBehaviour
 
     private GameObject CreateVisualZone(Vector2 _start, Vector2 _end)
     {
-        GameObject gameObject = new GameObject("Zone_" + mZones.Count);
-        gameObject.transform.position = Vector3.zero;
+        GameObject visual = new GameObject("Zone_" + mZones.Count);
+        visual.transform.position = Vector3.zero;
         VectorLine line = new VectorLine("rect", new Vector2[4 + 1], Color.yellow, null, 2, LineType.Continuous);
         line.points2[0] = _start;
         line.points2[1] = new Vector2(_end.x, _start.y);
@@ -667,15 +667,15 @@ public class CircuitsEditor : MonoBehaviour
         line.points2[3] = new Vector2(_start.x, _end.y);
         line.points2[4] = _start;
         line.Draw();
-        line.vectorObject.transform.parent = gameObject.transform;
+        line.vectorObject.transform.parent = visual.transform;
 
-        return gameObject;
+        return visual;
     }
 
     private GameObject CreateVisualLine(Vector2 _start, Vector2 _end)
 	{
-		GameObject gameObject = new GameObject("Wire_" + mWires.Count);
-		gameObject.transform.position = Vector3.zero;
+		GameObject visual = new GameObject("Wire_" + mWires.Count);
+		visual.transform.position = Vector3.zero;
 		Color lineColor = new Color(0, 0, 0);
 
 		Vector2 start = GetScreenPos(_start);
@@ -683,7 +683,7 @@ public class CircuitsEditor : MonoBehaviour
 		Vector2[] points = { start, end };
 		VectorLine line = new VectorLine("line", points, lineColor, null, 1);
 		line.Draw();
-		line.vectorObject.transform.parent = gameObject.transform;
+		line.vectorObject.transform.parent = visual.transform;
 
 		// Perpendicular to the wire, used to draw a 10-pixel bar at the start and an arrow head at
 		// the end showing direction. A zero-length wire has no direction, but creation prevents
@@ -693,20 +693,20 @@ public class CircuitsEditor : MonoBehaviour
 		Vector2[] basePoints = { start - right * 5, start + right * 5 };
 		line = new VectorLine("base", basePoints, lineColor, null, 1);
 		line.Draw();
-		line.vectorObject.transform.parent = gameObject.transform;
+		line.vectorObject.transform.parent = visual.transform;
 
 		Vector2[] tipPoints = { end - right * 5 - dir * 5, end, end + right * 5 - dir * 5 };
 		line = new VectorLine("punta", tipPoints, lineColor, null, 1, LineType.Continuous);
 		line.Draw();
-		line.vectorObject.transform.parent = gameObject.transform;
+		line.vectorObject.transform.parent = visual.transform;
 
-		return gameObject;
+		return visual;
 	}
 
 	private GameObject CreateVisualClip(Vector2 _point, ClipType _type)
 	{
-		GameObject gameObject = new GameObject("Clip_" + _type + "_" + mClips.Count);
-		gameObject.transform.position = Vector3.zero;
+		GameObject visual = new GameObject("Clip_" + _type + "_" + mClips.Count);
+		visual.transform.position = Vector3.zero;
 		Vector2 pos = GetScreenPos(_point);
 
 		VectorLine circle;
@@ -718,46 +718,46 @@ public class CircuitsEditor : MonoBehaviour
 				circle = new VectorLine("circle", new Vector2[20], mMelodyColor, null, 1);
 				circle.MakeCircle(pos, 10);
 				circle.Draw();
-				circle.vectorObject.transform.parent = gameObject.transform;
+				circle.vectorObject.transform.parent = visual.transform;
 
 				text = new VectorLine("text", new Vector2[2], mMelodyColor, null, 1);
 				text.MakeText("m", pos - new Vector2(+4, -6), 10.0f);
 				text.Draw();
-				text.vectorObject.transform.parent = gameObject.transform;
+				text.vectorObject.transform.parent = visual.transform;
                 break;
 
             case ClipType.Rythm:
                 circle = new VectorLine("circle", new Vector2[20], mRythmColor, null, 1);
                 circle.MakeCircle(pos, 10);
                 circle.Draw();
-                circle.vectorObject.transform.parent = gameObject.transform;
+                circle.vectorObject.transform.parent = visual.transform;
 
                 text = new VectorLine("text", new Vector2[2], mRythmColor, null, 1);
                 text.MakeText("r", pos - new Vector2(+4, -6), 10.0f);
                 text.Draw();
-                text.vectorObject.transform.parent = gameObject.transform;
+                text.vectorObject.transform.parent = visual.transform;
                 break;
 
             case ClipType.Bass:
                 circle = new VectorLine("circle", new Vector2[20], mBassColor, null, 1);
                 circle.MakeCircle(pos, 10);
                 circle.Draw();
-                circle.vectorObject.transform.parent = gameObject.transform;
+                circle.vectorObject.transform.parent = visual.transform;
 
                 text = new VectorLine("text", new Vector2[2], mBassColor, null, 1);
                 text.MakeText("b", pos - new Vector2(+4, -6), 10.0f);
                 text.Draw();
-                text.vectorObject.transform.parent = gameObject.transform;
+                text.vectorObject.transform.parent = visual.transform;
                 break;
         }
 
-		return gameObject;
+		return visual;
 	}
 
 	private GameObject CreateVisualNode(Vector2 _point, NodeType _type)
 	{
-		GameObject gameObject = new GameObject("Node_" + _type + "_" + mNodes.Count);
-		gameObject.transform.position = Vector3.zero;
+		GameObject visual = new GameObject("Node_" + _type + "_" + mNodes.Count);
+		visual.transform.position = Vector3.zero;
 		Vector2 pos = GetScreenPos(_point);
 
 		VectorLine circle;
@@ -767,7 +767,7 @@ public class CircuitsEditor : MonoBehaviour
 				circle = new VectorLine("circle", new Vector2[20], Color.blue, null, 2.0f);
 				circle.MakeCircle(pos, 30);
 				circle.Draw();
-				circle.vectorObject.transform.parent = gameObject.transform;
+				circle.vectorObject.transform.parent = visual.transform;
 				float size = 10;
 				VectorLine triangle = new VectorLine("triangle", new Vector2[3 + 1], Color.blue, null, 2.0f, LineType.Continuous);
 				triangle.points2[0] = new Vector2(pos.x - size, pos.y + size);
@@ -775,14 +775,14 @@ public class CircuitsEditor : MonoBehaviour
 				triangle.points2[2] = new Vector2(pos.x - size, pos.y - size);
 				triangle.points2[3] = new Vector2(pos.x - size, pos.y + size);
 				triangle.Draw();
-				triangle.vectorObject.transform.parent = gameObject.transform;
+				triangle.vectorObject.transform.parent = visual.transform;
 				break;
 
 			case NodeType.Stop:
 				circle = new VectorLine("circle", new Vector2[20], Color.blue, null, 2);
 				circle.MakeCircle(pos, 30);
 				circle.Draw();
-				circle.vectorObject.transform.parent = gameObject.transform;
+				circle.vectorObject.transform.parent = visual.transform;
 				size = 10;
 				VectorLine rect = new VectorLine("rect", new Vector2[4 + 1], Color.blue, null, 2, LineType.Continuous);
 				rect.points2[0] = new Vector2(pos.x - size, pos.y + size);
@@ -791,72 +791,72 @@ public class CircuitsEditor : MonoBehaviour
 				rect.points2[3] = new Vector2(pos.x - size, pos.y - size);
 				rect.points2[4] = new Vector2(pos.x - size, pos.y + size);
 				rect.Draw();
-				rect.vectorObject.transform.parent = gameObject.transform;
+				rect.vectorObject.transform.parent = visual.transform;
 				break;
 
 			case NodeType.Melody:
                 circle = new VectorLine("circle", new Vector2[20], mMelodyColor, null, 2);
                 circle.MakeCircle(pos, 20);
                 circle.Draw();
-                circle.vectorObject.transform.parent = gameObject.transform;
+                circle.vectorObject.transform.parent = visual.transform;
 
                 VectorLine text = new VectorLine("text", new Vector2[2], mMelodyColor, null, 1);
                 text.MakeText("M", pos - new Vector2(+4, -6), 15.0f);
                 text.Draw();
-                text.vectorObject.transform.parent = gameObject.transform;
+                text.vectorObject.transform.parent = visual.transform;
                 break;
 
             case NodeType.Rythm:
                 circle = new VectorLine("circle", new Vector2[20], mRythmColor, null, 2);
                 circle.MakeCircle(pos, 20);
                 circle.Draw();
-                circle.vectorObject.transform.parent = gameObject.transform;
+                circle.vectorObject.transform.parent = visual.transform;
 
                 text = new VectorLine("text", new Vector2[2], mRythmColor, null, 1);
                 text.MakeText("R", pos - new Vector2(+4, -6), 15.0f);
                 text.Draw();
-                text.vectorObject.transform.parent = gameObject.transform;
+                text.vectorObject.transform.parent = visual.transform;
                 break;
 
             case NodeType.Bass:
                 circle = new VectorLine("circle", new Vector2[20], mBassColor, null, 2);
                 circle.MakeCircle(pos, 20);
                 circle.Draw();
-                circle.vectorObject.transform.parent = gameObject.transform;
+                circle.vectorObject.transform.parent = visual.transform;
 
                 text = new VectorLine("text", new Vector2[2], mBassColor, null, 1);
                 text.MakeText("B", pos - new Vector2(+4, -6), 15.0f);
                 text.Draw();
-                text.vectorObject.transform.parent = gameObject.transform;
+                text.vectorObject.transform.parent = visual.transform;
                 break;
 
             case NodeType.Switcher:
                 circle = new VectorLine("circle", new Vector2[20], Color.blue, null, 2);
                 circle.MakeCircle(pos, 20);
                 circle.Draw();
-                circle.vectorObject.transform.parent = gameObject.transform;
+                circle.vectorObject.transform.parent = visual.transform;
 
                 VectorLine line = new VectorLine("line", new Vector2[2], Color.blue, null, 4);
                 line.points2[0] = pos - new Vector2(+3, 0);
                 line.points2[1] = pos + new Vector2(+17, 0);
                 line.Draw();
-                line.vectorObject.transform.parent = gameObject.transform;
+                line.vectorObject.transform.parent = visual.transform;
                 break;
 
             case NodeType.ROM:
                 rect = new VectorLine("rect", new Vector2[4 * 2], Color.blue, null, 2);
                 rect.MakeRect(new Rect(pos.x - 50, pos.y -25, 100, -50));
                 rect.Draw();
-                rect.vectorObject.transform.parent = gameObject.transform;
+                rect.vectorObject.transform.parent = visual.transform;
 
                 text = new VectorLine("text", new Vector2[2], Color.blue, null, 1);
                 text.MakeText("ROM", pos - new Vector2(+30, -10), 25.0f);
                 text.Draw();
-                text.vectorObject.transform.parent = gameObject.transform;
+                text.vectorObject.transform.parent = visual.transform;
                 break;
         }
 
-		return gameObject;
+		return visual;
 	}
 	
 	/// <summary>
@@ -954,16 +954,16 @@ public class CircuitsEditor : MonoBehaviour
     private void OnGUIActions()
 	{
 		GUILayout.BeginVertical("Box");
-		Action _active = (Action)GUILayout.SelectionGrid((int)mActiveAction, mActionsNames, 1);
-		if (_active != mActiveAction)
+		Action activeAction = (Action)GUILayout.SelectionGrid((int)mActiveAction, mActionsNames, 1);
+		if (activeAction != mActiveAction)
 		{
-			if (_active == Action.DeleteAll)
+			if (activeAction == Action.DeleteAll)
 			{
 				mMsgBox.Show("Quieres borrar todo el circuito?");
 			}
 			else
 			{
-				SetAction(_active);
+				SetAction(activeAction);
 			}
 			HideFirstPoint();
 			mCreatingWireObject.SetActive(false);
@@ -992,10 +992,9 @@ public class CircuitsEditor : MonoBehaviour
 
 		int posX = 0;
 		int posY = 0;
-		int idx = 0;
 		for (int i = 0; i < count; ++i)
 		{
-			points[idx++] = new Vector2(posX * _offset, posY * _offset);
+			points[i] = new Vector2(posX * _offset, posY * _offset);
 			++posX;
 			if (posX >= columns)
 			{
@@ -1128,7 +1127,7 @@ public class CircuitsEditor : MonoBehaviour
 	private Vector2 GetPointUnderMouse()
 	{
 		Vector3 p = Input.mousePosition;
-		return new Vector2((int)((p.x) / mGridOffset + 0.5f), (int)((Input.mousePosition.y) / mGridOffset + 0.5f));
+		return new Vector2((int)(p.x / mGridOffset + 0.5f), (int)(p.y / mGridOffset + 0.5f));
 	}
 
 	/// <summary>

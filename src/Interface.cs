@@ -233,8 +233,7 @@ public class Interface
 		}
 		else
 		{
-			Action lLocalActionToRealize = mWaitingToAction;
-			switch(lLocalActionToRealize)
+			switch(mWaitingToAction)
 			{
 			case Action.ShowIngameMenu:
 				// The pause menu opens only after the menu button animation ends, giving visible
@@ -702,10 +701,10 @@ public class Interface
 		Vector2 lWorldPos2D = new Vector2(lWorldPos.x, lWorldPos.z);
 		foreach(Wire lWire in mCircuit.Wires)
 		{
-			float lPercent = 0.0f;
+			float lDistance = 0.0f;
 			// A point counts as on a wire only when DistanceFromSegment succeeds and the value it
 			// returns is at most 0.25.
-			if(Utils.DistanceFromSegment(lWorldPos2D, new Vector2(lWire.mStartPosition.x, lWire.mStartPosition.z), new Vector2(lWire.mEndPosition.x, lWire.mEndPosition.z), out lPercent) && lPercent <= mMinMovOffset)
+			if(Utils.DistanceFromSegment(lWorldPos2D, new Vector2(lWire.mStartPosition.x, lWire.mStartPosition.z), new Vector2(lWire.mEndPosition.x, lWire.mEndPosition.z), out lDistance) && lDistance <= mMinMovOffset)
 			{
 				return true;
 			}
@@ -750,15 +749,15 @@ public class Interface
 			return Comodines.Type.None;
 		}
 		
-		GameObject lGoCommdinReplace = mHUDComodines.transform.Find("ver_invalidos").gameObject;
-		GameObject lGoCommdinReorder = mHUDComodines.transform.Find("colocar_bien").gameObject;
+		GameObject lGoComodinShowError = mHUDComodines.transform.Find("ver_invalidos").gameObject;
+		GameObject lGoComodinColocaBien = mHUDComodines.transform.Find("colocar_bien").gameObject;
 		
-		if(lGoCommdinReplace.activeSelf)
+		if(lGoComodinShowError.activeSelf)
 		{
-			if( Utils.IsGameObjectUnderPos(lGoCommdinReplace, _position) && mWorld.Comodines.NumShowError > 0 )
+			if( Utils.IsGameObjectUnderPos(lGoComodinShowError, _position) && mWorld.Comodines.NumShowError > 0 )
 			{
-				lGoCommdinReplace.animation.Play();
-				mComodinPulsado = lGoCommdinReplace;
+				lGoComodinShowError.animation.Play();
+				mComodinPulsado = lGoComodinShowError;
 				mHUDComodines.transform.Find("comodin_right_pulsado").gameObject.SetActive(true);
 				mHUDComodines.transform.Find("red_circle_comodin_right").gameObject.SetActive(true);
 				mHUDComodines.transform.Find("red_circle_comodin_right").animation.Play();
@@ -766,12 +765,12 @@ public class Interface
 			}
 		}
 		
-		if(lGoCommdinReorder.activeSelf)
+		if(lGoComodinColocaBien.activeSelf)
 		{
-			if( Utils.IsGameObjectUnderPos(lGoCommdinReorder, _position) && mWorld.Comodines.NumColocaBien > 0)
+			if( Utils.IsGameObjectUnderPos(lGoComodinColocaBien, _position) && mWorld.Comodines.NumColocaBien > 0)
 			{
-				lGoCommdinReorder.animation.Play();
-				mComodinPulsado = lGoCommdinReorder;
+				lGoComodinColocaBien.animation.Play();
+				mComodinPulsado = lGoComodinColocaBien;
 				mHUDComodines.transform.Find("comodin_left_pulsado").gameObject.SetActive(true);
 				mHUDComodines.transform.Find("red_circle_comodin_left").gameObject.SetActive(true);
 				mHUDComodines.transform.Find("red_circle_comodin_left").animation.Play();
@@ -990,10 +989,10 @@ public class Interface
 			lGoLoopingButton.transform.parent = lGoTemplateLoopingButton.transform.parent;
 			lGoLoopingButton.transform.rotation = Quaternion.Euler(0.0f, lDeltaRotationY * i, 0.0f);
 			lGoLoopingButton.transform.position = lGoTemplateLoopingButton.transform.position;
-			GameObject lGoLoopingBin = lGoLoopingButton.transform.Find("Circulos_numeros/number").gameObject;
-			Vector3 lLocalEulerAngles = lGoLoopingBin.transform.localRotation.eulerAngles;
-			lGoLoopingBin.transform.localRotation = Quaternion.Euler(lLocalEulerAngles.x, -lDeltaRotationY * i, lLocalEulerAngles.z);
-			lGoLoopingBin.GetComponent<Text>().Set((i + 1).ToString());
+			GameObject lGoLoopingNumber = lGoLoopingButton.transform.Find("Circulos_numeros/number").gameObject;
+			Vector3 lLocalEulerAngles = lGoLoopingNumber.transform.localRotation.eulerAngles;
+			lGoLoopingNumber.transform.localRotation = Quaternion.Euler(lLocalEulerAngles.x, -lDeltaRotationY * i, lLocalEulerAngles.z);
+			lGoLoopingNumber.GetComponent<Text>().Set((i + 1).ToString());
 			mSettingLoopValues[i] = lGoLoopingButton.transform.Find("Circulos_numeros/number").gameObject;
 		}
 	}
@@ -1022,13 +1021,13 @@ public class Interface
 	{
 		BoxCollider lBoxCollider = _romTimeline.GetComponent<BoxCollider>();
 		Bounds lBounds = lBoxCollider.bounds;
-		float sizeX = lBounds.center.x - lBounds.extents.x;
-		float maxSizeX = lBounds.center.x + lBounds.extents.x;
+		float lMinX = lBounds.center.x - lBounds.extents.x;
+		float lMaxX = lBounds.center.x + lBounds.extents.x;
 		
 		// Fraction of the collider's X extent at _pos: 0 at the left edge, 1 at the right, and
 		// outside 0 to 1 beyond it. For example, center 2 and extent 4 give the range -2 to 6, and
 		// x = 2 gives 0.5.
-		return (_pos.x - sizeX) / (maxSizeX - sizeX);
+		return (_pos.x - lMinX) / (lMaxX - lMinX);
 	}
 
 	private int GetSettingLoopActorLoopTimes()
@@ -1130,19 +1129,19 @@ public class Interface
 	/// <summary>
 	/// Two-phase transition: the first switch tears down the state being left, the second sets up
 	/// the new one. _param means "level completed" on entering EndLevelMenu and "stop the paused
-	/// clip" on leaving IngameMenu; _param2 asks for the fade-out instead of an immediate leave.
+	/// clip" on leaving IngameMenu; _fadeOut asks for the fade-out instead of an immediate leave.
 	/// </summary>
-	private void SetState(State _newState, bool _param = false, bool _param2 = false)
+	private void SetState(State _newState, bool _param = false, bool _fadeOut = false)
 	{
 		State lOldState = mState;
 
 		switch(mState)
 		{
 		case State.IngameMenu:
-			// Leaving the pause menu with _param2 does not change state here; it starts the "out"
+			// Leaving the pause menu with _fadeOut does not change state here; it starts the "out"
 			// fade and returns early, so mState stays IngameMenu until UpdateIngameMenu finishes
-			// the fade and calls SetState again without _param2.
-			if(_param2)
+			// the fade and calls SetState again without _fadeOut.
+			if(_fadeOut)
 			{
 				mFadingTimer = 0f;
 				mFadingToContinue = "out";

@@ -184,17 +184,17 @@ public class InterfaceKeyboard : Interface
 					mMousePressed = true;
 					mMousePressedTimer = 0;
 
-					bool playCircuitSpecialZoneFound = true; // in this zone pressing play takes no effect
+					bool romButtonMissed = true; // in this zone pressing play takes no effect
 					if(mCircuit.ROM != null)
 					{
 						if(Utils.IsGameObjectUnderPos(mCircuit.ROM.Button, Input.mousePosition))
 						{
-							playCircuitSpecialZoneFound = false;
+							romButtonMissed = false;
 							OnEnterPlayMode();
 						}
 					}
 					
-					if(playCircuitSpecialZoneFound)
+					if(romButtonMissed)
 					{
 						Switcher switcher = GetSwitcherUnderPosition(Input.mousePosition, true);
 						Comodines.Type comodin = GetComodinUnderPosition(Input.mousePosition);
@@ -508,7 +508,7 @@ public class InterfaceKeyboard : Interface
 							else if(CanLeaveClipOnPosition(mClipPressed, Input.mousePosition))
 							{
 								Vector3 newInitialPos;
-								bool globalPerspective = false;
+								bool immediately = false;
 
 								// Dropped on the lower HUD zone the clip returns to its starter
 								// position; elsewhere it stays where dropped, at its own height.
@@ -520,11 +520,11 @@ public class InterfaceKeyboard : Interface
 								{
 									newInitialPos = GetWorldPosition(Input.mousePosition);
 									newInitialPos.y = mClipPressed.transform.position.y;
-									globalPerspective = true;
+									immediately = true;
 								}
 
 								mClipPressed.InitialPosition = newInitialPos;
-								mClipPressed.GoToInitialPosition(globalPerspective);
+								mClipPressed.GoToInitialPosition(immediately);
 							}
 							else
 							{
