@@ -86,10 +86,10 @@ public class Circuit {
 			}	
 		}
 
-		GameObject robot = GameObject.Find("Circuit/Nodes/ROM");
+		GameObject romObject = GameObject.Find("Circuit/Nodes/ROM");
 		
-		if (robot != null) {
-			mROM = robot.GetComponent<ROM>();
+		if (romObject != null) {
+			mROM = romObject.GetComponent<ROM>();
 		}
 		
 		Object[] clips = GameObject.FindObjectsOfType(typeof(Clip)); 
@@ -531,7 +531,6 @@ public class Circuit {
 	private string GetWord(string _text, string _ender, int _start, out int _end, bool _endLineValid = true) {
 		string word = "";
 		bool validEnder = false;
-		int startAux = _start;
 		_end = _start;
 		
 		for (int i = _start; i < _text.Length; ++i) {
@@ -552,22 +551,22 @@ public class Circuit {
 		}
 		
 		if (!validEnder && !_endLineValid) {
-			_end = startAux;
+			_end = _start;
 			return "";
 		}
 		
 		return word;
 	}
 	
-	private string GetTimesModule(string _text, string _module, out int _moduleLen) {
-		_moduleLen = 0;
+	private string GetTimesModule(string _text, string _module, out int _endIdx) {
+		_endIdx = 0;
 		int index = _text.IndexOf(_module);
 		
 		if (index != -1) {
 			// Returns the text between the first '[' after the section name and the next ']'.
-			// _moduleLen, however, is measured from the first ']' in the whole text.
+			// _endIdx, however, is measured from the first ']' in the whole text.
 			int start = _text.IndexOf("[", index);
-			_moduleLen = _text.IndexOf("]") + 1;
+			_endIdx = _text.IndexOf("]") + 1;
 			
 			return _text.Substring(start + 1, _text.IndexOf("]", index) - start - 1);
 		}
@@ -640,10 +639,8 @@ public class Circuit {
 	
 	// solo nodes & clips (se quedan los switchers, sale el ring(cascaras & wires)
 	private void ShowInEndMenuNodesAndClips(bool _show) {
-		Transform transf = mClipsParent;
-		
-		if (transf != null) {			
-			foreach (Transform t in transf) {
+		if (mClipsParent != null) {			
+			foreach (Transform t in mClipsParent) {
 				if (t.GetComponent<Clip>() == null) {
 					continue;
 				}

@@ -288,11 +288,11 @@ public class Clip : Playable {
 		mCarcasa.transform.position = new Vector3(gameObject.transform.position.x, mCarcasa.transform.position.y, gameObject.transform.position.z);
 		
 		// Genero el generador del contador
-		int numinstan = mNumInstances - 1;
+		int numClones = mNumInstances - 1;
 		// This is reset before cloning, because Instantiate copies the public field into each
 		// clone. A later call on a clone then creates no further copies.
 		mNumInstances = 1;
-		if(numinstan <= 0) {
+		if(numClones <= 0) {
 			return;
 		}
 		
@@ -304,17 +304,17 @@ public class Clip : Playable {
 		mClipCounter.transform.parent = gameObject.transform.parent.transform;
 		
 		// Genero los clips
-		for(int i=0; i<numinstan; i++) {
-			GameObject clipinstcarc = (Instantiate(gameObject, Position, Quaternion.identity) as GameObject);		
-			clipinstcarc.transform.parent = transform.parent;
+		for(int i=0; i<numClones; i++) {
+			GameObject cloneObject = (Instantiate(gameObject, Position, Quaternion.identity) as GameObject);		
+			cloneObject.transform.parent = transform.parent;
 			
-			Clip cloninstance = clipinstcarc.GetComponent<Clip>();
+			Clip clone = cloneObject.GetComponent<Clip>();
 			mClipCounter.OnClipAdded();
 			// Clones share this piece's counter. Each clone is created before the assignment, so
 			// it starts with the copied field, and then it is pointed at the shared counter.
-			cloninstance.ClipCounter = mClipCounter;
+			clone.ClipCounter = mClipCounter;
 			
-			_circuit.AddClip(cloninstance);
+			_circuit.AddClip(clone);
 		}
 		
 		// Lanzo la animación de fin de suma de instancias

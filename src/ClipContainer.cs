@@ -321,7 +321,7 @@ public class ClipContainer : Piece
 			return;
 			
 		// Nodo erroneo
-		if (mClip == null && active != false)
+		if (mClip == null && active)
 		{
 			World.Instance().OnGameStop(false);
 		}

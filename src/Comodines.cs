@@ -84,20 +84,20 @@ public class Comodines
                     // Elegir una aleatoria
                     if (posiblesPosiciones.Count > 0)
                     {
-                        int num = UnityEngine.Random.Range(0, posiblesPosiciones.Count);
+                        int idx = UnityEngine.Random.Range(0, posiblesPosiciones.Count);
                         // Returns null when no free clip matches the expected index; in that case
                         // nothing is placed.
-                        Clip clip = World.Instance().Circuit.GetUnusedClipByIdx(posiblesPosiciones[num].mClipValid);
+                        Clip clip = World.Instance().Circuit.GetUnusedClipByIdx(posiblesPosiciones[idx].mClipValid);
                         if (clip != null)
                         {
-                            posiblesPosiciones[num].Clip = clip;
+                            posiblesPosiciones[idx].Clip = clip;
                             // A placed piece gets its expected loop count at once, so it counts as
                             // fully correct.
-                            posiblesPosiciones[num].LoopTimes = posiblesPosiciones[num].mLoopTimesValid;
+                            posiblesPosiciones[idx].LoopTimes = posiblesPosiciones[idx].mLoopTimesValid;
                             clip.OnClipMove();
-                            if (posiblesPosiciones[num].LoopTimes > 1)
+                            if (posiblesPosiciones[idx].LoopTimes > 1)
                             {
-                                posiblesPosiciones[num].ShowLoopValue();
+                                posiblesPosiciones[idx].ShowLoopValue();
                             }
                         }
                     }

@@ -67,9 +67,9 @@ public class LevelIntro
         AddObjectToFadeIn(mCircuit.Stop.gameObject);
         AddObjectToFadeIn(mCircuit.ROM.gameObject);
 
-        foreach (ClipContainer clip in mCircuit.ClipContainers)
+        foreach (ClipContainer container in mCircuit.ClipContainers)
         {
-            AddObjectToFadeIn(clip.gameObject);
+            AddObjectToFadeIn(container.gameObject);
         }
 
         foreach (Clip clip in mCircuit.Clips)

@@ -5,9 +5,9 @@ public class RandomPosAnim : MonoBehaviour {
 	
 	public void Start () {
 		
-		if( base.animation != null )
+		if( animation != null )
 		{
-			foreach( AnimationState state in base.animation )
+			foreach( AnimationState state in animation )
 			{
 				state.time = Random.Range( 0, state.length );
 				// Only the first animation state gets a random start time.

@@ -98,9 +98,9 @@ public class Sprite
 
     public int GetNumFrames(string _anim)
     {
-        Animation lActiveAnim = mAnimations.Find(item => item.mName == _anim);
+        Animation lAnim = mAnimations.Find(item => item.mName == _anim);
         // Throws when no animation has this name.
-        return lActiveAnim.mFrames.Count;
+        return lAnim.mFrames.Count;
     }
 
     private void ActivateFrame(Animation _anim, int _frame, int _prevFrame)

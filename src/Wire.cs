@@ -148,8 +148,6 @@ public class Wire : Piece
 			return;
 		}
 		
-		float val = 1.0f;
-		
 		mTimer += TimeDelta;
 		// The signal is forwarded only once, on the frame the timer reaches the total, because
 		// mActive is cleared first.
@@ -181,8 +179,7 @@ public class Wire : Piece
 		{					
 			// A zero mTotalTime never reaches this branch, since a timer of zero already meets the
 			// check above.
-			val = mTimer / mTotalTime;
-			SetEnergyValue(val);
+			SetEnergyValue(mTimer / mTotalTime);
 		}
 	}
 
@@ -259,7 +256,7 @@ public class Wire : Piece
 	
 		// Downstream wires receive the duration minus this wire's share, which matches the
 		// leftover that GetRemainTime passes on during live play.
-		float timesConnected = DistributeTime(_duration);
+		float ownShare = DistributeTime(_duration);
 		
 		if (mInitialTime > 0.0f)
 		{
@@ -267,7 +264,7 @@ public class Wire : Piece
 		}
 		else
 		{		
-			mRomFinalTime = _start + timesConnected;
+			mRomFinalTime = _start + ownShare;
 		}
 
 		if (mOutputPin != null)
@@ -284,7 +281,7 @@ public class Wire : Piece
 				}
 				else
 				{
-					wire.SaveRomTimes(mRomFinalTime, _duration - timesConnected);
+					wire.SaveRomTimes(mRomFinalTime, _duration - ownShare);
 				}
 			}
 		}
@@ -419,10 +416,10 @@ public class Wire : Piece
 		}
 		foreach (Wire wire in mConnections)
 		{
-			ClipContainer clip = wire.GetEndedClipContainer();
-			if (clip != null)
+			ClipContainer container = wire.GetEndedClipContainer();
+			if (container != null)
 			{
-				return clip;
+				return container;
 			}
 		}
 		
@@ -466,8 +463,8 @@ public class Wire : Piece
 		
 		if (mConnections.Count == 1)
 		{
-			float second = Scale.x + mConnections[0].Scale.x;
-			return _time * (Scale.x / second);
+			float scaleSum = Scale.x + mConnections[0].Scale.x;
+			return _time * (Scale.x / scaleSum);
 		}
 
 		float total = 0.0f;
