@@ -22,7 +22,7 @@ public class LanguageManager
     }
 
     private SupportedLanguage mLanguage;
-    private bool mInitied = false;
+    private bool mInitialized = false;
     private Font mFont = null;
     
     public LanguageManager()
@@ -62,7 +62,7 @@ public class LanguageManager
     /// </summary>
     public void Init(SupportedLanguage _language = SupportedLanguage.English)
     {
-        if (mInitied)
+        if (mInitialized)
         {
             return;
         }
@@ -73,7 +73,7 @@ public class LanguageManager
         mFont = Resources.Load("Fonts/" + _language.ToString()) as Font;
 
 	// Set before the table is filled, so a second Init call never adds the strings again.
-	mInitied = true;
+	mInitialized = true;
 
 	AddString("ID_PLAY", "Play", "Jugar", "Играть", "播放");
 	AddString("ID_PLAY_MODE", "Playmode", "Memoria","Воспроизведение", "播放模式");
@@ -298,15 +298,14 @@ public class LanguageManager
     /// </summary>
     public string GetString(string _id)
     {
-        string id = _id;
-        if (!mLanguageEntries.ContainsKey(id))
+        if (!mLanguageEntries.ContainsKey(_id))
         {
-            Debug.Log("key <" + id + "> no encontrada!");
+            Debug.Log("key <" + _id + "> no encontrada!");
             return "invalid_key";
         }
         // Before Init runs, mLanguage holds its default value 0, which is English, but the table
         // is still empty, so every lookup returns "invalid_key".
-        return (mLanguageEntries[id].mTextEntries[mLanguage]);
+        return (mLanguageEntries[_id].mTextEntries[mLanguage]);
     }
 
     /// <summary>

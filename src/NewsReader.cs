@@ -54,28 +54,28 @@ public class NewsReader
 		{
 			if (mWWW.isDone)
 			{
-				bool __endResquest = false;
+				bool __endRequest = false;
 				
 				if (mWWW.error != null)
 				{
 					Debug.Log("error: " + mWWW.error);
-					__endResquest = true;
+					__endRequest = true;
 				}
 				else
 				{
 					switch (mState)
 					{
 					case State.DownloadingSummary:
-						__endResquest = UpdateDownloadingSummary();						
+						__endRequest = UpdateDownloadingSummary();						
 						break;
 						
 					case State.DownloadingNewsImage:						
-						__endResquest = UpdateDownloadingNewsImage();						
+						__endRequest = UpdateDownloadingNewsImage();						
 						break;
 					}
 				}
 				
-				if (__endResquest)
+				if (__endRequest)
 				{
 					if (mDelegate != null)
 						mDelegate();
@@ -93,7 +93,7 @@ public class NewsReader
 	/// </summary>
 	bool UpdateDownloadingNewsImage()
 	{
-		SaveTextureToDisk(mIdPieceDownloading, mWWW.texture as Texture2D);
+		SaveTextureToDisk(mIdPieceDownloading, mWWW.texture);
 		int __numNews = PlayerPrefs.GetInt(mPrefsNumNewsKey);
 		PlayerPrefs.SetString(mPrefsNewsKey + __numNews, mIdPieceDownloading);
 		PlayerPrefs.SetInt(mPrefsNumNewsKey, __numNews + 1);
@@ -114,19 +114,19 @@ public class NewsReader
 	/// </summary>
 	bool UpdateDownloadingSummary()
 	{
-		string __word = mWWW.text;
+		string __response = mWWW.text;
 
 		// The leading character marks a valid summary; an empty reply would throw here.
-		if (__word[0] == '1')
+		if (__response[0] == '1')
 		{
-			int __idxSep = __word.IndexOf('#');
-			string __buff = __word.Substring(0,__idxSep);
-			string __checkSum = __word.Substring(__idxSep+1,__word.Length-__idxSep-1);
+			int __idxSep = __response.IndexOf('#');
+			string __buff = __response.Substring(0,__idxSep);
+			string __checkSum = __response.Substring(__idxSep+1,__response.Length-__idxSep-1);
 
-			string md5 = Utils.sha256(__buff + "Circuits" + mInputPassword);
+			string __hash = Utils.sha256(__buff + Core.mGameName + mInputPassword);
 
 			// Check the response
-			if (__checkSum == md5)
+			if (__checkSum == __hash)
 			{	
 				// Drops the leading marker so only '|'-terminated ids remain, for example "a|b|"
 				// gives "a" and "b".
@@ -146,11 +146,11 @@ public class NewsReader
 
 				DeleteOldNews(__newImageList);
 
-				foreach(string __s in __newImageList)
+				foreach(string __id in __newImageList)
 				{
-					if (!ExistPieceOfNews(__s))
+					if (!ExistPieceOfNews(__id))
 					{
-						mNewsToDownload.Add(__s);
+						mNewsToDownload.Add(__id);
 					}
 				}
 				// With nothing to fetch the download ends here.
@@ -205,13 +205,13 @@ public class NewsReader
 	/// <summary>
 	/// Removes the piece's file and its entry; the last entry takes its place, so the list stays dense.
 	/// </summary>
-	void DeleteNews(string _key)
+	void DeleteNews(string _id)
 	{
-		int __idx = IndexOfPieceOfNews(_key);
+		int __idx = IndexOfPieceOfNews(_id);
 		if (__idx == -1)
 			return;
 
-		System.IO.File.Delete(Application.persistentDataPath + "/" + _key);
+		System.IO.File.Delete(Application.persistentDataPath + "/" + _id);
 		int __last = PlayerPrefs.GetInt(mPrefsNumNewsKey) - 1;
 		PlayerPrefs.SetString(mPrefsNewsKey + __idx, PlayerPrefs.GetString(mPrefsNewsKey + __last));
 		PlayerPrefs.DeleteKey(mPrefsNewsKey + __last);
@@ -235,12 +235,12 @@ public class NewsReader
 	// --------------------------------------------------------------------------------	
 	string ComposeNewsHeader()
 	{
-		string game = "Circuits".Replace(" ", "_");
-		string tmp = Utils.sha256("Circuits" + mOutputPassword);
+		string game = Core.mGameName.Replace(" ", "_");
+		string __key = Utils.sha256(Core.mGameName + mOutputPassword);
 		
 		return mNewsURL + "?p=" + Utils.GetPlatformID() 
 			+ "&g=" + game
-			+ "&k=" + tmp;
+			+ "&k=" + __key;
 	}
 
 	/// <summary>

@@ -70,10 +70,8 @@ public static class Utils
 		Bounds bounds1 = _obj1.collider.bounds;
 		Bounds bounds2 = _obj2.collider.bounds;
 
-		{
-		Vector3 vec = bounds1.center; bounds1.center = new Vector3( vec.x, bounds1.center.y, 0 ); }
-		{
-		Vector3 vec = bounds2.center; bounds2.center = new Vector3( vec.x, bounds2.center.y, 0 ); }
+		bounds1.center = new Vector3( bounds1.center.x, bounds1.center.y, 0 );
+		bounds2.center = new Vector3( bounds2.center.x, bounds2.center.y, 0 );
 
 		return bounds1.Intersects( bounds2 );
 	}
@@ -94,7 +92,7 @@ public static class Utils
 		float t = Vector2.Dot( pline, line ) / ( line.magnitude * line.magnitude );
 		if ( t >= 0.0f && t <= 1.0f )
 		{
-			Vector2 closestPoint = _startLine + line * (t);
+			Vector2 closestPoint = _startLine + line * t;
 
 			_length = ( _point - closestPoint ).magnitude;
 
@@ -124,9 +122,7 @@ public static class Utils
 
 	public static Platform GetPlatform()
 	{
-		Platform ret = Platform.Unknown;
-
-		return ret;
+		return Platform.Unknown;
 	}
 
 	public static void SetObjectHierarchyActive( GameObject _object, bool _active )
