@@ -80,7 +80,7 @@ public class Interface
 	private EndLevelMenuAction mHUDEndLevelMenuAction;
 	private IngameMenuAction mIngameMenuAction;
 	private float mTimer;
-	private GameObject [] mSettingLoopValues = new GameObject[8];
+	private GameObject [] mSettingLoopValues = new GameObject[ClipContainer.mMaxNumLoops];
 	private GameObject mComodinPulsado;
 	private GameObject mEndLevelPlancha;
 	private bool mLevelCompleted;
@@ -982,7 +982,7 @@ public class Interface
 		float lDeltaRotationY = 45.0f;
 		GameObject lGoTemplateLoopingButton = mSetLoopInterface.transform.Find("Parent01").gameObject;
 		mSettingLoopValues[0] = lGoTemplateLoopingButton.transform.Find("Circulos_numeros/number").gameObject;
-		for(int i = 1; i < 8; i++)
+		for(int i = 1; i < ClipContainer.mMaxNumLoops; i++)
 		{
 			GameObject lGoLoopingButton = UnityEngine.Object.Instantiate(lGoTemplateLoopingButton, Vector3.zero, Quaternion.identity) as GameObject;
 			lGoLoopingButton.name = "Parent0" + (i + 1).ToString();

@@ -219,7 +219,7 @@ public class World : Actor
 				
 				if (mCircuitWasResolved)
 				{
-					// The active level index appears to be 1-based here, so 1 is subtracted.
+					// The active level number starts at 1, so 1 is subtracted.
 					int __idLevel = Core.Instance().ActiveLevel - 1;
 					
 					LevelsManager __lm = Core.Instance().LevelsManager;
